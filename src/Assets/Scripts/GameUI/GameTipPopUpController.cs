@@ -1,0 +1,84 @@
+using System;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GameTipPopUpController : MonoBehaviour
+{
+    public static GameTipPopUpController instance;
+    public Image mask;
+    public RectTransform container;
+    public event Action OnCallBack;
+
+    public Text word;
+
+    private void Awake()
+    {
+        instance = this;
+		Color col = mask.color;
+		col.a = 0f;
+		mask.color = col;
+        container.localScale = Vector3.zero;
+    }
+
+    public void Show(String tip, Action callBack)
+    {
+        Messenger.DispatchEvent("event_popup");
+        word.text = tip;
+        mask.DOFade(0.5f, 0.25f);
+        AudioManager.Instance.PlaySoundEffect("UI/pop_up_open", 1f, 0f);
+        container.DOScale(Vector3.one, 0.3f).SetEase(Ease.OutBack).SetDelay(0.2f);
+        OnCallBack = (Action)Delegate.Combine(OnCallBack, callBack);
+        return;
+    }
+
+    public void OnClickClose()
+    {
+        if (enabled)
+        {
+            AudioManager.Instance.PlaySoundEffect("UI/button_common");
+            Close();
+        }
+        return;
+    }
+
+    private void Close()
+    {
+        enabled = false;
+        mask.DOFade(0f, 0.25f);
+        AudioManager.Instance.PlaySoundEffect("UI/pop_up_close", 1f, 0f);
+        container.DOScale(Vector3.zero, 0.3f).SetEase(Ease.InBack).OnComplete(() =>
+        {
+            if (OnCallBack != null)
+            {
+                OnCallBack();
+            }
+            Destroy(gameObject);
+            return;
+        });
+    }
+
+    public static GameTipPopUpController CreateAlert()
+    {
+        var prefab = Resources.Load<RectTransform>("GameTipAlertPop");
+        GameTipPopUpController result;
+        if (prefab)
+        {
+            var popup = Instantiate(prefab);
+            popup.SetParent(GameObject.FindGameObjectWithTag("Canvas").transform);
+            popup.localScale = Vector3.one;
+            popup.localPosition = Vector3.zero;
+            result = popup.GetComponent<GameTipPopUpController>();
+        }
+        else
+        {
+            result = null;
+        }
+        return result;
+    }
+
+    private void OnDestroy()
+    {
+        instance = null;
+    }
+}

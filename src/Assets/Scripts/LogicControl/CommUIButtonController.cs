@@ -1,0 +1,41 @@
+using System;
+using UnityEngine;
+
+public class CommUIButtonController : MonoBehaviour
+{
+    private static Action<Boolean> ju;
+
+    private void Start()
+    {
+    }
+
+    public void OnClickHomeButton()
+    {
+        Loading.Create("HomePage", 1);
+        return;
+    }
+
+    public void OnClickMapButton()
+    {
+        var confirm = ConfirmPopUpController.CreateAlert();
+        confirm.Show(string.Empty, delegate (Boolean flag)
+        {
+            if (flag)
+            {
+                Loading.Create("MapPage", 0);
+            }
+            return;
+        });
+    }
+
+    public void OnClickRoleButton()
+    {
+        Loading.Create("RolePage", 1);
+    }
+
+    public void OnClickStore()
+    {
+        BasePopUp.Show<IapPopUp>("IapPopUp");
+        return;
+    }
+}
