@@ -428,7 +428,7 @@ public abstract class GamePageManager : BasePageManager
             return m_soundAudio;
         }
     }
-    public void SetSounds(string[] snd)
+    public void SetSounds(params string[] snd)
     {
         sounds = snd;
     }

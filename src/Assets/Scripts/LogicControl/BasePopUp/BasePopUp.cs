@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using WFrame = GalveBex.LaChamada.Framework;
+using WFrame;
 
 public class BasePopUp : MonoBehaviour
 {
@@ -213,7 +213,7 @@ public class BasePopUp : MonoBehaviour
 						{
 							texture = www.textureNonReadable;
 						}
-						texture.wrapMode = ((asset.warpMode != BasePageManager.WarpMode.Repeat) ? TextureWrapMode.Clamp : TextureWrapMode.Repeat);
+						texture.wrapMode = ((asset.warpMode != BasePageManager.Wrap.Repeat) ? TextureWrapMode.Clamp : TextureWrapMode.Repeat);
 						texture.filterMode = FilterMode.Bilinear;
 						loadedTexture2D[asset.path] = texture;
 						if (asset.type == BasePageManager.AssetType.Sprite)
@@ -508,9 +508,9 @@ public class BasePopUp : MonoBehaviour
 		Messenger.RemoveListener("event_unlock_level", OnUnlockLevels);
 	}
 
-	public static T Show<T>(string name, Transform scaleCenter = null)
+	public static T Show<T>(string name = null, Transform scaleCenter = null)
 	{
-		Transform transform = UnityEngine.Object.Instantiate(Resources.Load<Transform>(name));
+		Transform transform = UnityEngine.Object.Instantiate(Resources.Load<Transform>(name ?? typeof(T).Name));
 		GameObject gameObject = GameObject.FindGameObjectWithTag("Canvas");
 		transform.SetParent(gameObject.transform);
 		transform.transform.localScale = Vector3.one;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
+using WFrame;
 
 public class EyeshadowDiyPopup : BasePopUp {
 	

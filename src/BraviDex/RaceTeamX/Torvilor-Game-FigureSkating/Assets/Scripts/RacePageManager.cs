@@ -282,14 +282,14 @@ public class RacePageManager : GamePageManager
             if (null != GameDataManager.Instance.Makeup)
             {
                 GameDataManager.Instance.Makeup.SetActive(true);
-                Transform makeup = player.player.GetAttachmentByName("makeup").transform;
+                Transform makeup = this.player.player.GetAttachmentByName("makeup").transform;
                 makeup.GetComponent<MeshRenderer>().enabled = false;
                 GameDataManager.Instance.Makeup.transform.SetParent(makeup);
                 GameDataManager.Instance.Makeup.transform.localPosition = new Vector3(0.044f, -0.853f, 0f);
                 GameDataManager.Instance.Makeup.transform.localScale = Vector3.one * 0.33f;
                 GameDataManager.Instance.Makeup.transform.localRotation = new Quaternion(0,0,0,0);
 
-                GameDataManager.Instance.updateAllSortingForArmature(player.player);
+                GameDataManager.Instance.updateAllSortingForArmature(this.player.player);
 
             }
             ModuleManager.Instance.EnterModule("libiistyle_minigame_figureskating", false);

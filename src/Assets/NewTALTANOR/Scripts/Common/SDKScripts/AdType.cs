@@ -1,0 +1,6 @@
+public enum AdType
+{
+    AdTypeInterstitialAds,
+    AdTypeBannerAds,
+    AdTypeRewardedAds
+}

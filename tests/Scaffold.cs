@@ -1,0 +1,37 @@
+// Shared test scaffolding: a fresh stand-in world per test, and the few builders that scenes and prefabs need.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest
+{
+	public static readonly string Root = FindRoot();
+
+	static string FindRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "src", "Game.csproj"))) dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+
+	protected GameTest()
+	{
+		UnityHost.Reset();
+		UnityHost.streamingAssetsPath = Path.Combine(Root, "src", "Assets", "StreamingAssets");
+		UnityHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "skating-tests-" + Guid.NewGuid().ToString("N"));
+		UnityHost.resourcesPath = Path.Combine(Root, "src", "Assets", "Resources");
+	}
+
+	// a scene or prefab object: built inactive so that fields are set before Awake, as Unity loads them
+	protected static GameObject Make(string name, Transform parent = null, bool ui = false)
+	{
+		var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	protected static void Frames(int n) { for (int i = 0; i < n; i++) UnityHost.Step(); }
+}
