@@ -23,6 +23,17 @@ public abstract class GameTest
 		UnityHost.streamingAssetsPath = Path.Combine(Root, "src", "Assets", "StreamingAssets");
 		UnityHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "skating-tests-" + Guid.NewGuid().ToString("N"));
 		UnityHost.resourcesPath = Path.Combine(Root, "src", "Assets", "Resources");
+		// the game's own static state, as a fresh start of the player leaves it
+		UnlockManager.currentLv = 1;
+		UnlockManager.full_version = "full_version";
+		UnlockManager.all_content = "all_content";
+		UnlockManager.all_level = "all_level";
+		UnlockManager.no_ads = "no_ads";
+		BasePageManager.loadedSprite.Clear();
+		BasePageManager.loadedTexture2D.Clear();
+		BasePageManager.cachedSprite.Clear();
+		BasePageManager.cachedTexture2D.Clear();
+		BasePageManager.sharedData.Clear();
 	}
 
 	// a scene or prefab object: built inactive so that fields are set before Awake, as Unity loads them

@@ -35,7 +35,13 @@ namespace UnityEngine
 		}
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
-		public static void RegisterResource(string path, Object asset) { resources[path] = asset; }
+		// a GameObject registered here is a prefab asset: out of the scene, it gets no lifecycle calls until instantiated
+		public static void RegisterResource(string path, Object asset)
+		{
+			resources[path] = asset;
+			GameObject go = asset as GameObject ?? (asset is Component ? ((Component)asset).gameObject : null);
+			if (go != null) go.transform.root.gameObject.m_asset = true;
+		}
 		public static void RegisterJava(string className, Func<AndroidJavaObject, string, object[], object> handler) { java[className] = handler; }
 		public static void SetPlatform(RuntimePlatform p) { Application.platform = p; }
 		public static void SetMouse(Vector3 screenPos, bool pressed) { mouse = screenPos; mousePressed = pressed; }
@@ -204,7 +210,7 @@ namespace UnityEngine.SceneManagement
 				return;
 			}
 			foreach (var go in World.objects.ToArray())
-				if (go.transform.m_parent == null && !go.m_dontDestroy) World.DestroyNow(go);
+				if (go.transform.m_parent == null && !go.m_dontDestroy && !go.m_asset) World.DestroyNow(go);
 			s_active = sceneName;
 			Time.s_levelStart = Time.time;
 			build();

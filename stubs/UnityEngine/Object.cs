@@ -93,6 +93,7 @@ namespace UnityEngine
 		internal bool m_activeSelf = true;
 		internal bool m_activeNotified;
 		internal bool m_dontDestroy;
+		internal bool m_asset;
 		string m_tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
@@ -115,7 +116,7 @@ namespace UnityEngine
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy
 		{
-			get { return !m_destroyed && m_activeSelf && (m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy); }
+			get { return !m_destroyed && m_activeSelf && (m_transform.m_parent == null ? !m_asset : m_transform.m_parent.gameObject.activeInHierarchy); }
 		}
 		public string tag { get { return m_tag; } set { m_tag = value; } }
 		public int layer;
@@ -341,6 +342,7 @@ namespace UnityEngine
 
 			copy.name = srcGo.name + "(Clone)";
 			copy.m_dontDestroy = false;
+			copy.m_asset = false;
 			if (parent != null) copy.transform.SetParent(parent, worldStays);
 			if (pos.HasValue) copy.transform.position = pos.Value;
 			if (rot.HasValue) copy.transform.rotation = rot.Value;
