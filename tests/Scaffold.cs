@@ -34,6 +34,11 @@ public abstract class GameTest
 		BasePageManager.cachedSprite.Clear();
 		BasePageManager.cachedTexture2D.Clear();
 		BasePageManager.sharedData.Clear();
+		BaseTool.currentTool = null;
+		var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+		((System.Collections.IDictionary)typeof(Messenger).GetField("m_events", flags).GetValue(null)).Clear();
+		((System.Collections.IList)typeof(BlockLayer).GetField("blocks", flags).GetValue(null)).Clear();
+		typeof(BlockLayer).GetField("isAdBlockShow", flags).SetValue(null, false);
 	}
 
 	// a scene or prefab object: built inactive so that fields are set before Awake, as Unity loads them

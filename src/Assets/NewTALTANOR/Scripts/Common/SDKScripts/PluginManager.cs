@@ -94,10 +94,13 @@ public class PluginManager : MonoBehaviour
     }
 
     /// <summary>
-    /// callBack(true) once the interstitial has been shown and closed, callBack(false) when none can show.
+    /// A rewarded ad, else an interstitial in its place: callBack(true) once rewarded (or the interstitial closed),
+    /// callBack(false) when none can show.
     /// </summary>
     public void ShowInterstitialRewardAd(Action<bool> callBack)
     {
+        if (ShowRewardAdOrShowCrossIfRewardNotReady(callBack))
+            return;
         ShowInterstitial(callBack);
     }
 
