@@ -1,38 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class AdapterTests : GameTest
 {
-	public const string Internal = "com.common.android.InternalInterfaceManager";
-	public const string Ads = "com.common.android.ads.AdsManager";
-	public const string Analytics = "com.common.android.analyticscenter.AnalyticsManager";
-	public const string Permission = "com.common.android.permission.PermissionHelper";
-	public const string Iap = "com.common.android.iap.SSCIAPHelper";
-
-	// Java-side stand-ins of the SDK classes AndroidHelper names: each call is recorded as "Class.member(args)" and
-	// answered from `answers` by member name
-	public static List<string> JavaSdk(Dictionary<string, object> answers)
-	{
-		var calls = new List<string>();
-		foreach (var cls in new[] { Internal, Ads, Analytics, Permission, Iap })
-		{
-			string c = cls;
-			UnityHost.RegisterJava(c, (self, member, args) =>
-			{
-				if (member == "instance") return null;   // the stand-in hands out an object of the class
-				calls.Add(c + "." + member + "(" + string.Join(",", args.Select(a => Convert.ToString(a, CultureInfo.InvariantCulture))) + ")");
-				object answer;
-				return answers.TryGetValue(member, out answer) ? answer : null;
-			});
-		}
-		return calls;
-	}
-
 	[Fact]
 	public void OffMobileTheScriptsAnswerTheirDefaultsWithoutReachingJava()
 	{
@@ -51,11 +22,10 @@ public class AdapterTests : GameTest
 	[Fact]
 	public void OnAndroidEachAdapterCallReachesItsJavaClassAndMethodAndTheAnswersComeBack()
 	{
-		var calls = JavaSdk(new Dictionary<string, object>
+		var calls = JavaSdk((member, args) => member switch
 		{
-			{ "showAd", true }, { "getAdBannerWidth", 320 }, { "getAdBannerHeight", 50 }, { "getDebugMode", false },
+			"showAd" => true, "getAdBannerWidth" => 320, "getAdBannerHeight" => 50, "getDebugMode" => false, _ => null,
 		});
-		UnityHost.SetPlatform(RuntimePlatform.Android);
 
 		var ads = new AdsManagerScript();
 		ads.SetGameObjectName("PluginManager");
@@ -100,8 +70,7 @@ public class AdapterTests : GameTest
 	[Fact]
 	public void EnteringAModuleOnAndroidSendsTheScreenAndAsksForAnInterstitialUnlessAdsWereBought()
 	{
-		var calls = JavaSdk(new Dictionary<string, object>());
-		UnityHost.SetPlatform(RuntimePlatform.Android);
+		var calls = JavaSdk();
 
 		ModuleManager.Instance.EnterModule("HairPage");
 		Assert.Contains(Analytics + ".sendScreenEvent(HairPage)", calls);
@@ -116,25 +85,8 @@ public class AdapterTests : GameTest
 	[Fact]
 	public void LaunchOnAndroidReadsThePlatformCodeAndTakesTheGooglePlayIds()
 	{
-		var calls = JavaSdk(new Dictionary<string, object> { { "platformCode", 32 } });
-		UnityHost.SetPlatform(RuntimePlatform.Android);
-		UnityHost.RegisterScene("LaunchPage", () =>
-		{
-			var page = Make("LaunchPage");
-			page.SetActive(false);
-			var launch = page.AddComponent<LaunchPageManager>();
-			launch.launchMat = new Material((Shader)null);
-			launch.launchContainer = (RectTransform)Make("launchContainer", null, true).transform;
-			launch.ios_full_version = "ios.full";
-			launch.ios_no_ads = "ios.noads";
-			launch.gp_full_version = " gp.full ";
-			launch.gp_all_content = "gp.content";
-			launch.gp_all_level = "gp.level";
-			launch.gp_no_ads = "gp.noads\n";
-			page.SetActive(true);
-		});
-
-		SceneManager.LoadScene("LaunchPage");
+		var calls = JavaSdk((member, args) => member == "platformCode" ? 32 : null);
+		LoadLaunchPage();
 		UnityHost.Run(0.5f);
 
 		Assert.Contains(Iap + ".platformCode()", calls);

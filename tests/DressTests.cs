@@ -10,8 +10,6 @@ using Xunit;
 public class DressTests : GameTest
 {
 	const string D = "Assets/Game/Scenes/Dressup/Sprites/";
-	static readonly string[] Meshes = { "l-arm1", "l-arm2", "l-hand", "r-arm1", "r-arn2", "r-hand", "top", "skirt",
-		"xie-qian", "xie-hou", "l-foot", "l-leg1", "l-leg2", "r-foot", "r-leg1", "r-leg2", "hair-0", "makeup" };
 
 	DressPageManager dress;
 	ShootPageManager shoot;
@@ -20,17 +18,9 @@ public class DressTests : GameTest
 
 	public DressTests()
 	{
-		UnityHost.RegisterResource("VIcons", Make("VIcons", null, true));
-		var item = Make("Item", null, true);
-		UnityHost.RegisterResource("Item", item);
-		item.AddComponent<Image>();
-		Make("art", item.transform, true).AddComponent<Image>();
-		item.AddComponent<ToolIconButton>().lockType = ToolIconButton.LockType.Video;
-		var block = Make("BlockLayer2");
-		UnityHost.RegisterResource("BlockLayer2", block);
-		block.AddComponent<BlockLayer>();
-		Popup<ReturnMapPopup>("ReturnMapPopup");
-		var shot = Popup<ScreenShootPopup>("ScreenShootPopup");
+		RegisterPrefabs();
+		MakePopup<ReturnMapPopup>("ReturnMapPopup");
+		var shot = MakePopup<ScreenShootPopup>("ScreenShootPopup");
 		shot.bg = Make("bg", shot.container, true).AddComponent<RawImage>();
 		UnityHost.RegisterScene("MapPage", () => { });
 		UnityHost.RegisterScene("DressPage", BuildDressPage);
@@ -39,23 +29,6 @@ public class DressTests : GameTest
 		face = Make("makeupFace");
 		Object.DontDestroyOnLoad(face);
 		GameDataManager.Instance.Makeup = face;
-	}
-
-	static T Popup<T>(string name) where T : BasePopUp
-	{
-		var go = Make(name, null, true);
-		UnityHost.RegisterResource(name, go);
-		var p = go.AddComponent<T>();
-		p.mask = go.AddComponent<Image>();
-		p.container = (RectTransform)Make("container", go.transform, true).transform;
-		return p;
-	}
-
-	static RectTransform Rect(string name, Transform parent, bool active = true)
-	{
-		var go = Make(name, parent, true);
-		go.SetActive(active);
-		return (RectTransform)go.transform;
 	}
 
 	static Sprite Art(string name)
@@ -67,100 +40,81 @@ public class DressTests : GameTest
 
 	MenuController MenuBar(Transform canvas)
 	{
-		menu = Make("MenuBar", canvas, true).AddComponent<MenuController>();
-		menu.BackHomeBrn = Rect("BackHome", menu.transform);
-		menu.NextBtn = Rect("Next", menu.transform, false);
-		menu.YesBtn = Rect("Yes", menu.transform, false);
-		menu.Container = Rect("Container", menu.transform);
-		menu.CameraBtn = Rect("Camera", menu.Container);
+		menu = MakeMenu(canvas);
+		menu.Container = UI("Container", menu.transform);
+		menu.CameraBtn = UI("Camera", menu.Container);
 		menu.Light = Make("Light", menu.transform, true).AddComponent<Image>();
 		menu.Light.color = new Color(1, 1, 1, 0);
 		return menu;
 	}
 
-	static Armature Player(Transform parent)
-	{
-		var player = Make("player", parent).AddComponent<Armature>();
-		foreach (var n in Meshes) Make(n, player.transform).AddComponent<MeshRenderer>();
-		var hair = Make("hair-1", player.transform);
-		hair.AddComponent<MeshRenderer>();
-		Make("headwear", hair.transform).AddComponent<SpriteRenderer>();
-		Make("earring", hair.transform).AddComponent<SpriteRenderer>();
-		Make("body", player.transform).AddComponent<BoxCollider2D>();
-		return player;
-	}
-
 	void BuildDressPage()
 	{
-		var root = Make("DressPage");
-		root.SetActive(false);
-		Make("Main Camera", root.transform).AddComponent<Camera>().tag = "MainCamera";
+		var root = Inactive("DressPage");
+		MakeCamera(root.transform);
 		dress = root.AddComponent<DressPageManager>();
-		var canvas = Make("Canvas", root.transform, true);
-		canvas.tag = "Canvas";
-		dress.menuController = MenuBar(canvas.transform);
+		var canvas = MakeCanvas(root.transform);
+		dress.menuController = MenuBar(canvas);
 		dress.popupParticle = Make("popupParticle", root.transform).AddComponent<Particle2DSystem>();
 		var ui = dress.uIController = Make("UI", root.transform).AddComponent<DressUIController>();
-		ui.sidebar = Rect("sidebar", canvas.transform);
+		ui.sidebar = UI("sidebar", canvas);
 		ui.sidebar.anchoredPosition = new Vector2(65, 0);
-		ui.m_sidebarContent = Rect("sidebarContent", ui.sidebar);
-		ui.m_iconsContent = Rect("icons", canvas.transform);
-		var benchBar = Rect("benchBar", canvas.transform);
+		ui.m_sidebarContent = UI("sidebarContent", ui.sidebar);
+		ui.m_iconsContent = UI("icons", canvas);
+		var benchBar = UI("benchBar", canvas);
 		benchBar.anchoredPosition = new Vector2(0, 300);
-		ui.m_benchContent = Rect("bench", benchBar);
+		ui.m_benchContent = UI("bench", benchBar);
 		for (int i = 1; i <= 5; i++)
-			Make("art", Make("frame", Rect("tab" + i, ui.m_benchContent), true).transform, true).AddComponent<Image>();
+			Make("art", Make("frame", UI("tab" + i, ui.m_benchContent), true).transform, true).AddComponent<Image>();
 		ui.modelContainer = Make("model", root.transform).transform;
 		var view = dress.gameViewController = Make("view", ui.modelContainer).AddComponent<DressViewController>();
 		view.gameObject.AddComponent<SpriteLayerInputManager>();
-		view.player = Player(view.transform);
+		view.player = MakeSkater(view.transform);
 		view.dones = new GameObject[5];
-		for (int i = 0; i < 5; i++) view.dones[i] = Rect("done" + i, ui.m_benchContent.GetChild(i), false).gameObject;
+		for (int i = 0; i < 5; i++) view.dones[i] = UI("done" + i, ui.m_benchContent.GetChild(i), false).gameObject;
 		root.SetActive(true);
 	}
 
 	void BuildShootPage()
 	{
-		var root = Make("ShootPage");
-		root.SetActive(false);
+		var root = Inactive("ShootPage");
 		shoot = root.AddComponent<ShootPageManager>();
-		var canvas = Make("Canvas", root.transform, true);
-		canvas.tag = "Canvas";
-		shoot.menuController = MenuBar(canvas.transform);
+		var canvas = MakeCanvas(root.transform);
+		shoot.menuController = MenuBar(canvas);
 		shoot.quanpingsmallParticle = Make("quanping", root.transform).AddComponent<Particle2DSystem>();
-		shoot.m_chooseBg = Make("chooseBg", canvas.transform, true);
+		shoot.m_chooseBg = Make("chooseBg", canvas, true);
 		for (int i = 1; i <= 3; i++)
 		{
-			var bg = Rect(i.ToString(), shoot.m_chooseBg.transform);
+			var bg = UI(i.ToString(), shoot.m_chooseBg.transform);
 			bg.gameObject.AddComponent<Image>().sprite = Art("bg" + i);
 			Make("title", bg, true).AddComponent<Image>().sprite = Art("title" + i);
 		}
 		shoot.gameViewContainer = Make("gameView", root.transform).transform;
 		shoot.m_sptShootBg = Make("shootBg", shoot.gameViewContainer).AddComponent<SpriteRenderer>();
 		shoot.m_sptShootFont = Make("shootFont", shoot.gameViewContainer).AddComponent<SpriteRenderer>();
-		shoot.player = Player(shoot.gameViewContainer);
+		shoot.player = MakeSkater(shoot.gameViewContainer);
 		shoot.player.gameObject.AddComponent<ShootPlayerController>().player = shoot.player;
-		shoot.missionBg = Rect("missionBg", canvas.transform);
-		for (int i = 0; i < 3; i++) Rect("slot" + i, shoot.missionBg, false).anchoredPosition = new Vector2(-200 + 200 * i, -400);
-		shoot.photoContainer = Rect("photoContainer", canvas.transform, false);
+		shoot.missionBg = UI("missionBg", canvas);
+		for (int i = 0; i < 3; i++) UI("slot" + i, shoot.missionBg, false).anchoredPosition = new Vector2(-200 + 200 * i, -400);
+		shoot.photoContainer = UI("photoContainer", canvas, false);
 		shoot.photo = Make("photo", shoot.photoContainer, true).AddComponent<RawImage>();
-		shoot.sucPhotoMask = Make("mask", canvas.transform, true).AddComponent<Image>();
+		shoot.sucPhotoMask = Make("mask", canvas, true).AddComponent<Image>();
 		shoot.sucPhotoMask.color = Color.clear;
 		shoot.sucPhotoMask.gameObject.SetActive(false);
 		shoot.sucPhotos = new RawImage[3];
 		for (int i = 0; i < 3; i++)
 		{
-			var card = Rect("card" + i, canvas.transform, false);
+			var card = UI("card" + i, canvas, false);
 			card.localScale = Vector3.one * 0.4f;
 			card.anchoredPosition = new Vector2(-250 + 250 * i, 200);
-			shoot.sucPhotos[i] = Make("photo", Rect("frame", card), true).AddComponent<RawImage>();
-			Rect("shine", card);
-			Rect("download", card).localScale = Vector3.zero;
-			Rect("close", card).localScale = Vector3.zero;
+			shoot.sucPhotos[i] = Make("photo", UI("frame", card), true).AddComponent<RawImage>();
+			UI("shine", card);
+			UI("download", card).localScale = Vector3.zero;
+			UI("close", card).localScale = Vector3.zero;
 		}
-		shoot.retryContainer = Rect("retry", canvas.transform);
+		shoot.retryContainer = UI("retry", canvas);
 		shoot.retryContainer.localScale = Vector3.zero;
-		shoot.retryShadow = Rect("retryShadow", canvas.transform, false).gameObject;
+		shoot.retryShadow = UI("retryShadow", canvas, false).gameObject;
 		root.SetActive(true);
 	}
 
@@ -209,6 +163,15 @@ public class DressTests : GameTest
 		var t = new Texture2D(2, 2);
 		t.LoadImage(File.ReadAllBytes(file));
 		return new Vector2(t.width, t.height);
+	}
+
+	// on the map with that level opened (1: none) and the made-up face carried along, off the page's model
+	void OnTheMapWithTheFace(int level)
+	{
+		Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
+		Assert.Equal(level, PlayerPrefs.GetInt("UnlockMapLevel", 1));
+		Assert.True(face);
+		Assert.Null(face.transform.parent);
 	}
 
 	// ---- dress-up page ----
@@ -271,10 +234,9 @@ public class DressTests : GameTest
 		Assert.Equal(Vector3.zero, dress.uIController.modelContainer.localPosition);
 		Assert.Equal(Vector3.one, dress.uIController.modelContainer.localScale);
 		var g = GameDataManager.Instance;
-		Assert.Equal(new[] { "4", "4", "5", "7", "1", "9" }, new[] { g.getDatasByKey(GameDataManager.SaveKey.top).path,
-			g.getDatasByKey(GameDataManager.SaveKey.skirt).path, g.getDatasByKey(GameDataManager.SaveKey.shoe).path,
-			g.getDatasByKey(GameDataManager.SaveKey.glove).path, g.getDatasByKey(GameDataManager.SaveKey.earring).path,
-			g.getDatasByKey(GameDataManager.SaveKey.headwear).path });
+		Assert.Equal(new[] { "4", "4", "5", "7", "1", "9" }, System.Array.ConvertAll(new[] { GameDataManager.SaveKey.top, GameDataManager.SaveKey.skirt,
+			GameDataManager.SaveKey.shoe, GameDataManager.SaveKey.glove, GameDataManager.SaveKey.earring, GameDataManager.SaveKey.headwear },
+			k => g.getDatasByKey(k).path));
 	}
 
 	[Fact]
@@ -284,12 +246,9 @@ public class DressTests : GameTest
 		menu.onYesClick();
 		UnityHost.Run(1f);
 
-		Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
-		Assert.Equal(6, PlayerPrefs.GetInt("UnlockMapLevel"));
+		OnTheMapWithTheFace(6);
 		Assert.Equal(6, BasePageManager.sharedData["UnlockedMap"]);
 		Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
-		Assert.True(face);
-		Assert.Null(face.transform.parent);
 	}
 
 	[Fact]
@@ -308,12 +267,13 @@ public class DressTests : GameTest
 	// ---- photo shoot page ----
 
 	[Fact]
-	public void ShootStartDressesTheModelAsSavedWithTheKeptFace()
+	public void ShootStartDressesTheModelAsSavedSocksIncludedWithTheKeptFace()
 	{
 		var g = GameDataManager.Instance;
 		g.setValueByKey(GameDataManager.SaveKey.top, "4");
 		g.setValueByKey(GameDataManager.SaveKey.skirt, "4");
 		g.setValueByKey(GameDataManager.SaveKey.shoe, "5");
+		g.setValueByKey(GameDataManager.SaveKey.glove, "7"); // the socks, saved under glove at the dress-up
 		g.setValueByKey(GameDataManager.SaveKey.earring, "2");
 		g.setValueByKey(GameDataManager.SaveKey.headwear, "3");
 		g.setValueByKey(GameDataManager.SaveKey.hair, "Assets/Game/Scenes/HairPage/Sprites/hair_hou/20.png");
@@ -324,7 +284,7 @@ public class DressTests : GameTest
 		Assert.Equal(D + "dress/r-arn2/r-arn2-3.png", Shown(p, "r-arn2"));
 		Assert.Equal(D + "dress/skirt/skirt-3.png", Shown(p, "skirt"));
 		Assert.Equal(D + "shoes/xie-qian/xie-qian-5.png", Shown(p, "xie-qian"));
-		Assert.Equal(D + "socks/l-foot/l-foot-1.png", Shown(p, "l-foot"));
+		Assert.Equal(D + "socks/l-leg2/l-leg2-7.png", Shown(p, "l-leg2"));
 		Assert.Equal(D + "headwear/headwear-3.png", Worn(p, 0));
 		Assert.Equal(D + "earring/2.png", Worn(p, 1));
 		Assert.Equal(D + "hair/hair/20.png", Shown(p, "hair-1"));
@@ -347,17 +307,6 @@ public class DressTests : GameTest
 		Assert.Null(Worn(p, 1));
 		Assert.Null(Shown(p, "hair-1"));
 		Assert.Null(Shown(p, "hair-0"));
-	}
-
-	[Fact]
-	public void SocksChosenAtTheDressupAreSavedUnderGloveAndWornAtTheShoot()
-	{
-		Open("DressPage");
-		Pick(3, 7);
-		Assert.Equal("7", GameDataManager.Instance.getDatasByKey(GameDataManager.SaveKey.glove).path);
-		Open("ShootPage");
-
-		Assert.Equal(D + "socks/l-leg2/l-leg2-7.png", Shown(shoot.player, "l-leg2"));
 	}
 
 	[Fact]
@@ -443,11 +392,8 @@ public class DressTests : GameTest
 		shoot.onRetryClose();
 		UnityHost.Run(0.5f);
 
-		Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
-		Assert.Equal(7, PlayerPrefs.GetInt("UnlockMapLevel"));
+		OnTheMapWithTheFace(7);
 		Assert.Equal(7, BasePageManager.sharedData["UnlockedMap"]);
-		Assert.True(face);
-		Assert.Null(face.transform.parent);
 	}
 
 	[Fact]
@@ -470,13 +416,9 @@ public class DressTests : GameTest
 	[Fact]
 	public void NextStepsTheBenchAndItsLastPageShowsDone()
 	{
-		var root = Make("Page");
-		root.SetActive(false);
-		MenuBar(root.transform);
+		var root = Inactive("Page");
+		menu = MakeMenu(root.transform, 3);
 		menu.NextBtn.gameObject.SetActive(true);
-		menu.bench = Make("bench", root.transform).AddComponent<PageView>();
-		for (int i = 0; i < 3; i++) Make("page" + i, menu.bench.transform);
-		menu.bench.onPageChange.AddListener(menu.pageChange);
 		root.SetActive(true);
 		Frames(1);
 
@@ -496,15 +438,13 @@ public class DressTests : GameTest
 		Open("DressPage");
 		menu.onClickBackHome();
 		UnityHost.Run(2f);
-		var popup = Object.FindObjectOfType<ReturnMapPopup>();
+		var popup = Find<ReturnMapPopup>();
 		Assert.Equal("Canvas", popup.transform.parent.name);
 		Assert.Equal(1f, popup.container.localScale.x, 2);
 
 		popup.onClickYes();
 		UnityHost.Run(1f);
-		Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
-		Assert.True(face);
-		Assert.Equal(1, PlayerPrefs.GetInt("UnlockMapLevel", 1));
+		OnTheMapWithTheFace(1);
 	}
 
 	[Fact]
@@ -515,7 +455,7 @@ public class DressTests : GameTest
 		menu.onCameraClick();
 		UnityHost.Run(1f);
 
-		var popup = Object.FindObjectOfType<ScreenShootPopup>();
+		var popup = Find<ScreenShootPopup>();
 		Assert.Equal(new Vector2(1080, 1920), new Vector2(popup.bg.texture.width, popup.bg.texture.height));
 		Assert.Equal(768f / 1080f, popup.bg.transform.localScale.x, 3);
 		Assert.True(menu.Container.gameObject.activeSelf);

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// drives the tools through SpaTests' helpers (the EventSystem's drag calls on a CollisionTriggerTool)
+// drives the tools through GameTest's drag helpers (the EventSystem's drag calls on a CollisionTriggerTool)
 public class HairTests : GameTest
 {
 	HairPageManager page;
@@ -20,25 +20,13 @@ public class HairTests : GameTest
 
 	void LoadHair()
 	{
-		var block = Make("BlockLayer2");
-		UnityHost.RegisterResource("BlockLayer2", block);
-		block.AddComponent<BlockLayer>();
-		UnityHost.RegisterResource("VIcons", Make("VIcons", null, true));
-		var item = Make("Item", null, true);
-		UnityHost.RegisterResource("Item", item);
-		item.AddComponent<Image>();
-		Make("icon", item.transform, true).AddComponent<Image>();
-		item.AddComponent<ToolIconButton>().lockType = ToolIconButton.LockType.Video;
+		RegisterPrefabs();
 		UnityHost.RegisterScene("MapPage", () => Make("MapPage"));
 		UnityHost.RegisterScene("HairPage", () =>
 		{
-			var root = Make("HairPage");
-			root.SetActive(false);
+			var root = Inactive("HairPage");
 			var r = root.transform;
-			var cam = Make("Main Camera", r);
-			cam.tag = "MainCamera";
-			cam.transform.position = new Vector3(0, 0, -10);
-			cam.AddComponent<Camera>();
+			MakeCamera(r);
 			view = Make("View", r).AddComponent<HairGameViewManager>();
 			page = Make("Page", r).AddComponent<HairPageManager>();
 			page.gameViewController = view;
@@ -46,29 +34,28 @@ public class HairTests : GameTest
 			page.modelContainer = Make("model", r).transform;
 			page.quanpingsmallParticle = Particles("sparkle", r);
 			page.popupParticle = Particles("popup", r);
-			page.menuController = menu = SpaTests.MakeMenu(r, 6, view.onChangePage);
-			menu.bench.onPageChange.AddListener(menu.pageChange);
+			page.menuController = menu = MakeMenu(r, 6, view.onChangePage);
 
-			ui.sidebar = (RectTransform)Make("sidebar", r, true).transform;
-			ui.m_sidebarContent = (RectTransform)Make("content", ui.sidebar, true).transform;
-			ui.m_iconsContent = (RectTransform)Make("icons", r, true).transform;
-			ui.headwearIcons = (RectTransform)Make("headwearIcons", ui.m_iconsContent, true).transform;
+			ui.sidebar = UI("sidebar", r);
+			ui.m_sidebarContent = UI("content", ui.sidebar);
+			ui.m_iconsContent = UI("icons", r);
+			ui.headwearIcons = UI("headwearIcons", ui.m_iconsContent);
 			for (int i = 0; i < 6; i++)
 			{
-				var icon = (RectTransform)Make("item_" + i, ui.headwearIcons, true).transform;
+				var icon = UI("item_" + i, ui.headwearIcons);
 				icon.gameObject.AddComponent<ToolIconButton>().onClickEvent.AddListener(() => view.onChangeHeadwear(icon));
 			}
 			ui.headwearIcons.gameObject.SetActive(false);
 
-			view.dirty = SpaTests.Sprite("dirty", r, new Vector3(0, 2), true);
-			for (int i = 1; i <= 3; i++) SpaTests.Sprite(i.ToString(), view.dirty.transform, new Vector3(0, 2)).enabled = i == 1;
-			view.water = SpaTests.Sprite("water", r, new Vector3(0, 1)).gameObject;
+			view.dirty = MakeSprite("dirty", r, new Vector3(0, 2), true);
+			for (int i = 1; i <= 3; i++) MakeSprite(i.ToString(), view.dirty.transform, new Vector3(0, 2)).enabled = i == 1;
+			view.water = MakeSprite("water", r, new Vector3(0, 1)).gameObject;
 			view.water.GetComponent<SpriteRenderer>().enabled = false;
 			view.messy_hair = Make("messy", r).transform;
-			for (int i = 1; i <= 6; i++) SpaTests.Sprite(i.ToString(), view.messy_hair, new Vector3(-3.5f + i, 0), true).color = new Color(1, 1, 1, 0);
-			view.hair_hou = Hidden(SpaTests.Sprite("hair_hou", r, new Vector3(0, 2)));
-			view.hair_qian = Hidden(SpaTests.Sprite("hair_qian", r, new Vector3(0, 2)));
-			view.headWear = Hidden(SpaTests.Sprite("headwear", r, new Vector3(0, 3)));
+			for (int i = 1; i <= 6; i++) MakeSprite(i.ToString(), view.messy_hair, new Vector3(-3.5f + i, 0), true).color = new Color(1, 1, 1, 0);
+			view.hair_hou = Hidden(MakeSprite("hair_hou", r, new Vector3(0, 2)));
+			view.hair_qian = Hidden(MakeSprite("hair_qian", r, new Vector3(0, 2)));
+			view.headWear = Hidden(MakeSprite("headwear", r, new Vector3(0, 3)));
 			view.handTips = Make("handTips", r);
 			view.handTips.SetActive(false);
 			view.progress = Make("fill", Make("bar", r, true).transform, true).AddComponent<Image>();
@@ -79,33 +66,33 @@ public class HairTests : GameTest
 			Make("bubble", view.hufasuContainer);
 			view.perfumeParticles = new[] { Particles("perfume0", r), Particles("perfume1", r) };
 
-			view.xifasu = Hidden(SpaTests.Sprite("shampoo", r, new Vector3(3, -3))).gameObject;
+			view.xifasu = Hidden(MakeSprite("shampoo", r, new Vector3(3, -3))).gameObject;
 			view.hand_xifasu = Make("hand_xifasu", r, true);
 			view.hand_xifasu.transform.localScale = Vector3.zero;
-			shampoo = SpaTests.Tool(view.hand_xifasu, view.onHoverHairDirty, view.dirty.GetComponent<Collider2D>());
-			view.hufasu = Hidden(SpaTests.Sprite("conditioner", r, new Vector3(3, -3))).gameObject;
-			for (int i = 0; i < 5; i++) areas[i] = SpaTests.Sprite((i + 1).ToString(), r, new Vector3(-2 + i, -2), true);
+			shampoo = Tool(view.hand_xifasu, view.onHoverHairDirty, view.dirty.GetComponent<Collider2D>());
+			view.hufasu = Hidden(MakeSprite("conditioner", r, new Vector3(3, -3))).gameObject;
+			for (int i = 0; i < 5; i++) areas[i] = MakeSprite((i + 1).ToString(), r, new Vector3(-2 + i, -2), true);
 			foreach (var a in areas) a.color = new Color(1, 1, 1, 0);
 			view.hand_hufasu = Make("hand_hufasu", r, true);
 			view.hand_hufasu.transform.localScale = Vector3.zero;
-			conditioner = SpaTests.Tool(view.hand_hufasu, view.onHoverHufasu, areas.Select(a => a.GetComponent<Collider2D>()).ToArray());
+			conditioner = Tool(view.hand_hufasu, view.onHoverHufasu, areas.Select(a => a.GetComponent<Collider2D>()).ToArray());
 			conditioner.onEndEvent.AddListener(view.hand_hufasu_tool_end);
-			dryer = SpaTests.Tool("dryer", r, view.onHoverHairDryer, view.dirty.GetComponent<Collider2D>());
+			dryer = Tool("dryer", r, view.onHoverHairDryer, view.dirty.GetComponent<Collider2D>());
 			var combGo = Make("comb", r, true);
 			view.messyHairComb = Make("combImage", combGo.transform, true).AddComponent<Image>();
 			view.messyHairComb.color = Color.gray;
-			comb = SpaTests.Tool(combGo, view.onHoverMessyHair, view.messy_hair.GetComponentsInChildren<Collider2D>(true));
+			comb = Tool(combGo, view.onHoverMessyHair, view.messy_hair.GetComponentsInChildren<Collider2D>(true));
 			combGo.GetComponent<UGUIDrag>().enabled = false;
 			var cc = Make("colorComb", r, true);
 			view._colorComb = (RectTransform)cc.transform;
 			view._colorCombColor = Make("colour", cc.transform, true).AddComponent<Image>();
 			view._colorCombColor.gameObject.SetActive(false);
-			hairArea = SpaTests.Sprite("hairArea", r, new Vector3(2.5f, 2), true).transform;
+			hairArea = MakeSprite("hairArea", r, new Vector3(2.5f, 2), true).transform;
 			var path = Make("path", hairArea).transform;
 			Make("a", path).transform.position = new Vector3(2, 2.5f);
 			Make("b", path).transform.position = new Vector3(3, 2.5f);
-			colorComb = SpaTests.Tool(cc, view.onHoverHairColorComb, hairArea.GetComponent<Collider2D>());
-			perfume = SpaTests.Tool("perfume", r, t => { });
+			colorComb = Tool(cc, view.onHoverHairColorComb, hairArea.GetComponent<Collider2D>());
+			perfume = Tool("perfume", r, t => { });
 			perfume.onToolStart.AddListener(view.onPerfumeStart);
 			perfume.onToolEnd.AddListener(() => view.onPerfumeEnd(1));
 			view.unableTools = new[] { view.hand_xifasu, view.hand_hufasu, dryer.gameObject, combGo };
@@ -113,13 +100,6 @@ public class HairTests : GameTest
 		});
 		Loading.Create("HairPage");
 		Frames(3);
-	}
-
-	static Particle2DSystem Particles(string name, Transform parent)
-	{
-		var go = Make(name, parent);
-		Make("fx", go.transform).AddComponent<ParticleSystem>();
-		return go.AddComponent<Particle2DSystem>();
 	}
 
 	static SpriteRenderer Hidden(SpriteRenderer sr)
@@ -143,7 +123,7 @@ public class HairTests : GameTest
 	void WetTheHair()
 	{
 		view.onHairWashClick();
-		SpaTests.Stroke(shampoo, view.dirty.transform.position);
+		Stroke(shampoo, view.dirty.transform.position);
 		UnityHost.Run(2.1f);
 	}
 
@@ -159,7 +139,7 @@ public class HairTests : GameTest
 		Assert.Equal(Vector3.one, view.hand_xifasu.transform.localScale);
 		Assert.True(view.xifasu.activeSelf);
 
-		SpaTests.Stroke(shampoo, view.dirty.transform.position);
+		Stroke(shampoo, view.dirty.transform.position);
 		UnityHost.Run(0.2f);
 		Assert.Equal(69 / 70f, view.dirty.color.a, 3);
 		Assert.False(view.xifasu.activeSelf);
@@ -168,7 +148,7 @@ public class HairTests : GameTest
 		Assert.True(view.water.GetComponent<SpriteRenderer>().enabled);
 		UnityHost.Run(1f);
 		Assert.Equal(new[] { false, false, true }, HairShown());
-		SpaTests.Stroke(shampoo, view.dirty.transform.position, 69);
+		Stroke(shampoo, view.dirty.transform.position, 69);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0f, view.dirty.color.a, 3);
 
@@ -177,15 +157,15 @@ public class HairTests : GameTest
 		Assert.Equal(Vector3.one, view.hand_hufasu.transform.localScale);
 		Assert.Equal(Vector3.zero, view.hand_xifasu.transform.localScale);
 		Assert.True(view.hufasu.activeSelf);
-		SpaTests.Drag(conditioner, areas[0].transform.position, 7);
+		Drag(conditioner, areas[0].transform.position, 7);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0.1f, areas[0].color.a, 3);
 		Assert.Equal(0.5f, view.hufasu.GetComponent<SpriteRenderer>().color.a, 3);
-		SpaTests.Drag(conditioner, areas[3].transform.position, 14);
+		Drag(conditioner, areas[3].transform.position, 14);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0.2f, areas[3].color.a, 3);
 		Assert.Equal(0f, areas[1].color.a);
-		SpaTests.Drop(conditioner);
+		Drop(conditioner);
 		UnityHost.Run(1f);
 		Assert.False(view.hufasu.activeSelf);
 		Assert.Equal(0.2f, areas[3].color.a, 3);
@@ -207,15 +187,15 @@ public class HairTests : GameTest
 	{
 		LoadHair();
 		var strands = view.messy_hair.GetComponentsInChildren<SpriteRenderer>();
-		SpaTests.Stroke(comb, strands[0].transform.position, 5);
-		SpaTests.Stroke(dryer, view.dirty.transform.position);
+		Stroke(comb, strands[0].transform.position, 5);
+		Stroke(dryer, view.dirty.transform.position);
 		UnityHost.Run(2.6f);
 		Assert.Equal(0f, view.progress.fillAmount);
 		Assert.Equal(0f, strands[0].color.a);
 		Assert.Equal(new[] { true, false, false }, HairShown());
 
 		WetTheHair();
-		SpaTests.Stroke(dryer, view.dirty.transform.position);
+		Stroke(dryer, view.dirty.transform.position);
 		UnityHost.Run(1.1f);
 		Assert.Equal(new[] { false, true, false }, HairShown());
 		UnityHost.Run(1f);
@@ -225,19 +205,19 @@ public class HairTests : GameTest
 		Assert.All(strands, s => Assert.Equal(1f, s.color.a, 3));
 		Assert.Equal(Color.white, view.messyHairComb.color);
 
-		SpaTests.Stroke(comb, strands[0].transform.position, 35);
+		Stroke(comb, strands[0].transform.position, 35);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0f, strands[0].color.a, 3);
 		Assert.True(strands[0].gameObject.activeSelf);
-		SpaTests.Stroke(comb, strands[0].transform.position, 15);
+		Stroke(comb, strands[0].transform.position, 15);
 		UnityHost.Run(0.2f);
 		Assert.False(strands[0].gameObject.activeSelf);
 		Assert.Equal(1 / 6f, view.progress.fillAmount, 3);
 
-		for (int i = 1; i < 6; i++) SpaTests.Stroke(comb, strands[i].transform.position, i < 5 ? 35 : 32);
+		for (int i = 1; i < 6; i++) Stroke(comb, strands[i].transform.position, i < 5 ? 35 : 32);
 		UnityHost.Run(0.2f);
 		Assert.False(menu.NextBtn.gameObject.activeSelf);
-		SpaTests.Stroke(comb, strands[5].transform.position, 3);
+		Stroke(comb, strands[5].transform.position, 3);
 		UnityHost.Run(0.2f);
 		Assert.Equal(1f, view.progress.fillAmount, 3);
 		Assert.True(menu.NextBtn.gameObject.activeSelf);
@@ -251,7 +231,7 @@ public class HairTests : GameTest
 		UnityHost.Run(2f);
 		var panel = ui.m_sidebarContent.GetChild(0);
 		Assert.Equal("hairIcons", panel.name);
-		Assert.Null(Object.FindObjectOfType<BlockLayer>());
+		Assert.Null(Find<BlockLayer>());
 		Assert.Equal("Icons/hairStyle/4.png", panel.Find("item_4").GetComponent<Image>().sprite.name);
 
 		Tap("item_2");
@@ -298,7 +278,7 @@ public class HairTests : GameTest
 		Assert.Equal(Art + "comb_color/5.png", view._colorCombColor.sprite.name);
 		UnityHost.Run(2f);
 
-		SpaTests.Stroke(colorComb, hairArea.position);
+		Stroke(colorComb, hairArea.position);
 		Assert.False(colorComb.drager.enabled);
 		Assert.True(menu.YesBtn.gameObject.activeSelf);
 		UnityHost.Run(1.3f);
@@ -327,7 +307,7 @@ public class HairTests : GameTest
 		UnityHost.Run(2f);
 		Tap("item_6");
 		UnityHost.Run(2f);
-		SpaTests.Stroke(colorComb, hairArea.position);
+		Stroke(colorComb, hairArea.position);
 		UnityHost.Run(2.5f);
 		Assert.Equal(Art + "hair_hou/24.png", view.hair_hou.sprite.name);
 		Assert.Equal(Art + "hair_qian/18.png", view.hair_qian.sprite.name);
@@ -376,7 +356,7 @@ public class HairTests : GameTest
 		Assert.True(menu.YesBtn.gameObject.activeSelf);
 
 		Frames(1);
-		SpaTests.Stroke(perfume, new Vector3(0, 3));
+		Stroke(perfume, new Vector3(0, 3));
 		Assert.False(view.handTips.activeSelf);
 		Assert.True(Playing(view.perfumeParticles[1]));
 		Assert.False(Playing(view.perfumeParticles[0]));

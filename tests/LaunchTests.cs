@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class LaunchTests : GameTest
@@ -7,20 +6,7 @@ public class LaunchTests : GameTest
 	[Fact]
 	public void LaunchPageShowsTheLaunchArtKeepsStoreIdsAndLoadsHome()
 	{
-		var mat = new Material((Shader)null);
-		UnityHost.RegisterScene("LaunchPage", () =>
-		{
-			var page = Make("LaunchPage");
-			page.SetActive(false);
-			var launch = page.AddComponent<LaunchPageManager>();
-			launch.launchMat = mat;
-			launch.launchContainer = (RectTransform)Make("launchContainer", null, true).transform;
-			launch.ios_full_version = " full ";
-			launch.ios_no_ads = "noads\n";
-			page.SetActive(true);
-		});
-
-		SceneManager.LoadScene("LaunchPage");
+		var mat = LoadLaunchPage();
 		UnityHost.Run(1f);
 
 		Assert.Equal("Assets/Game/Scenes/LaunchPage/launch.png", mat.mainTexture.name);

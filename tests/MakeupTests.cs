@@ -43,18 +43,7 @@ public class MakeupTests : GameTest
 
 	void Open()
 	{
-		var vicons = Make("VIcons", null, true);
-		UnityHost.RegisterResource("VIcons", vicons);
-		var item = Make("Item", null, true);
-		UnityHost.RegisterResource("Item", item);
-		item.AddComponent<Image>();
-		var btn = item.AddComponent<ToolIconButton>();
-		btn.lockType = ToolIconButton.LockType.Video;
-		btn.adUnlockSprite = Spr();
-		Make("icon", item.transform, true).AddComponent<Image>();
-		var block = Make("BlockLayer2");
-		UnityHost.RegisterResource("BlockLayer2", block);
-		block.AddComponent<BlockLayer>();
+		RegisterPrefabs().adUnlockSprite = Spr();
 		RegisterPopup();
 
 		UnityHost.RegisterScene("MakeupPage", BuildScene);
@@ -64,22 +53,14 @@ public class MakeupTests : GameTest
 
 	void BuildScene()
 	{
-		var cam = Make("Main Camera");
-		cam.SetActive(false);
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, -10);
-
-		var mgr = Make("MakeupPage");
-		mgr.SetActive(false);
+		MakeCamera();
+		var mgr = Inactive("MakeupPage");
 		m_page = mgr.AddComponent<MakeupPageManager>();
-		var fx = Make("quanpingsmall", mgr.transform);
-		m_page.quanpingsmallParticle = fx.AddComponent<Particle2DSystem>();
-		m_shine = Make("stars", fx.transform).AddComponent<ParticleSystem>();
+		m_page.quanpingsmallParticle = Particles("quanpingsmall", mgr.transform);
+		m_shine = m_page.quanpingsmallParticle.GetComponentInChildren<ParticleSystem>(true);
 
 		// the face, in the world
-		var viewGo = Make("MakeupView");
-		viewGo.SetActive(false);
+		var viewGo = Inactive("MakeupView");
 		m_view = viewGo.AddComponent<MakeupViewManager>();
 		m_view.makeup = Make("makeup", viewGo.transform);
 		m_view.hair = Make("hair", viewGo.transform);
@@ -93,50 +74,37 @@ public class MakeupTests : GameTest
 		m_checker = brow.AddComponent<PaintCompleteChecker>();
 
 		// the UI: sidebar, menu bar with its step bench, tool boxes, tools, progress bar
-		var canvas = Make("Canvas", null, true);
-		canvas.SetActive(false);
-		canvas.tag = "Canvas";
-		canvas.AddComponent<Canvas>();
-		m_ui = canvas.AddComponent<MakeupUIController>();
-		m_ui.sidebar = UI("sidebar", canvas.transform, 110, 0);
+		var canvas = MakeCanvas();
+		canvas.gameObject.SetActive(false);
+		canvas.gameObject.AddComponent<Canvas>();
+		m_ui = canvas.gameObject.AddComponent<MakeupUIController>();
+		m_ui.sidebar = UI("sidebar", canvas, 110, 0);
 		m_ui.m_sidebarContent = UI("content", m_ui.sidebar);
-		m_ui.m_iconsContent = UI("icons", canvas.transform);
-		m_ui.eyebrowBox = Box("eyebrowBox", canvas.transform);
-		m_ui.blusherBox = Box("blusherBox", canvas.transform);
-		m_ui.eyeshadowBox = Box("eyeshadowBox", canvas.transform);
+		m_ui.m_iconsContent = UI("icons", canvas);
+		m_ui.eyebrowBox = Box("eyebrowBox", canvas);
+		m_ui.blusherBox = Box("blusherBox", canvas);
+		m_ui.eyeshadowBox = Box("eyeshadowBox", canvas);
 		m_ui.eyeborwUsedSprite = Spr(); m_ui.eyebrowNormalSprite = Spr();
 		m_ui.blusherUsedSprite = Spr(); m_ui.blusherNormalSprite = Spr();
 		m_ui.eyeshadowUsedBox = Spr(); m_ui.eyeshadowNormalBox = Spr();
 
-		var menuGo = Make("menu", canvas.transform, true);
-		m_menu = menuGo.AddComponent<MenuController>();
-		m_menu.BackHomeBrn = UI("home", menuGo.transform);
-		m_menu.NextBtn = UI("next", menuGo.transform);
-		m_menu.YesBtn = UI("yes", menuGo.transform);
-		m_menu.NextBtn.gameObject.SetActive(false);
-		m_menu.YesBtn.gameObject.SetActive(false);
-		var bench = Make("bench", menuGo.transform);
-		m_menu.bench = bench.AddComponent<PageView>();
-		for (int i = 0; i < 3; i++) Make("step" + i, bench.transform);
-		m_menu.bench.onPageChange.AddListener(m_view.onPageChange);
-		m_menu.bench.onPageChange.AddListener(m_menu.pageChange);
+		m_menu = MakeMenu(canvas, 3, m_view.onPageChange);
 
 		m_view.toolboxs = new RectTransform[8];
-		for (int i = 0; i < 8; i++) m_view.toolboxs[i] = UI("box" + i, canvas.transform, -3 + i * 0.8f, 4);
+		for (int i = 0; i < 8; i++) m_view.toolboxs[i] = UI("box" + i, canvas, -3 + i * 0.8f, 4);
 
-		var bg = Make("progressBg", canvas.transform, true);
-		bg.SetActive(false);
+		var bg = Inactive("progressBg", canvas, true);
 		m_bar = Make("bar", bg.transform, true).AddComponent<Image>();
 		m_bar.fillAmount = 0;
 		m_view.m_progressBg = bg;
 
-		m_ui.eyeBrowTool = Rt(m_view.eyebrowTool = Pen("eyebrowTool", canvas.transform, 0));
-		m_ui.eyeLinerTool = Rt(m_view.eyelinerTool = Pen("eyelinerTool", canvas.transform, 1));
-		m_ui.eyeshadowTool = Rt(m_view.eyeshadowTool = Pen("eyeshadowTool", canvas.transform, 2));
-		m_ui.eyeLashTool = Rt(m_view.eyelashTool = Pen("eyelashTool", canvas.transform, 3));
-		m_ui.blusherTool = Rt(m_view.blusherTool = Pen("blusherTool", canvas.transform, 4));
-		m_ui.lipstickTool = Rt(m_view.lipstickTool = Pen("lipstickTool", canvas.transform, 5));
-		m_ui.mutLipstickTool = Rt(m_view.mutilLipstickTool = Pen("mutLipstickTool", canvas.transform, 6));
+		m_ui.eyeBrowTool = Rt(m_view.eyebrowTool = Pen("eyebrowTool", canvas, 0));
+		m_ui.eyeLinerTool = Rt(m_view.eyelinerTool = Pen("eyelinerTool", canvas, 1));
+		m_ui.eyeshadowTool = Rt(m_view.eyeshadowTool = Pen("eyeshadowTool", canvas, 2));
+		m_ui.eyeLashTool = Rt(m_view.eyelashTool = Pen("eyelashTool", canvas, 3));
+		m_ui.blusherTool = Rt(m_view.blusherTool = Pen("blusherTool", canvas, 4));
+		m_ui.lipstickTool = Rt(m_view.lipstickTool = Pen("lipstickTool", canvas, 5));
+		m_ui.mutLipstickTool = Rt(m_view.mutilLipstickTool = Pen("mutLipstickTool", canvas, 6));
 		m_view.eyebrowTool.painterCanvas = m_painter;
 		m_view.eyebrowTool.check = m_checker;
 		m_view.eyebrowTool.penTex = new Texture2D(2, 2);
@@ -169,7 +137,7 @@ public class MakeupTests : GameTest
 			for (int b = 0; b < 2; b++)
 			{
 				string name = kinds[k] + (b == 1 ? "bi" : "");
-				var go = Make(name, canvas.transform, true);
+				var go = Make(name, canvas, true);
 				go.transform.localPosition = new Vector3(-2.5f, -2 - k - b * 0.5f, 0);
 				go.AddComponent<UGUIDrag>().backOnEnd = true;
 				var tool = go.AddComponent<CollisionTriggerTool>();
@@ -183,10 +151,9 @@ public class MakeupTests : GameTest
 		m_page.gameViewController = m_view;
 		m_page.uiController = m_ui;
 		m_page.menuController = m_menu;
-		cam.SetActive(true);
 		mgr.SetActive(true);
 		viewGo.SetActive(true);
-		canvas.SetActive(true);
+		canvas.gameObject.SetActive(true);
 	}
 
 	static MakeupTool Pen(string name, Transform parent, int i)
@@ -202,11 +169,8 @@ public class MakeupTests : GameTest
 	// the eyeshadow design popup prefab: a zone bar each (zone 4: diamonds), three pens and a sticker layer per eye
 	static void RegisterPopup()
 	{
-		var p = Make("EyeshadowDiyPopup", null, true);
-		UnityHost.RegisterResource("EyeshadowDiyPopup", p);
-		var pop = p.AddComponent<EyeshadowDiyPopup>();
-		pop.mask = Make("mask", p.transform, true).AddComponent<Image>();
-		var c = pop.container = UI("container", p.transform);
+		var pop = MakePopup<EyeshadowDiyPopup>("EyeshadowDiyPopup");
+		var c = pop.container;
 		pop.sidebar = UI("sidebar", c);
 		pop.m_sidebarContent = UI("content", pop.sidebar);
 		pop.m_iconsContent = UI("icons", c);
@@ -248,11 +212,6 @@ public class MakeupTests : GameTest
 
 	// ---- the player's part ----
 
-	static PointerEventData At(Vector3 world)
-	{
-		return new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(world) };
-	}
-
 	static UGUIDrag Begin(Component tool)
 	{
 		var d = tool.GetComponent<UGUIDrag>();
@@ -273,12 +232,6 @@ public class MakeupTests : GameTest
 		bar.Find(item).GetComponent<ToolIconButton>().OnPointerClick(new PointerEventData(null));
 	}
 
-	static void Mouse(Vector3 world, bool pressed)
-	{
-		UnityHost.SetMouse(Camera.main.WorldToScreenPoint(world), pressed);
-		UnityHost.Step();
-	}
-
 	static int Sounds(string clip) { return UnityHost.log.FindAll(l => l.EndsWith("clip not found: " + clip)).Count; }
 	static float Alpha(Collider2D area) { return area.GetComponent<SpriteRenderer>().color.a; }
 	static float Guide(Collider2D area) { return area.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().color.a; }
@@ -288,7 +241,7 @@ public class MakeupTests : GameTest
 	{
 		m_ui.onShowDiyEyeshadow(m_ui.eyeshadowBox.rectTransform);
 		UnityHost.Run(2f);
-		return UnityEngine.Object.FindObjectOfType<EyeshadowDiyPopup>();
+		return Find<EyeshadowDiyPopup>();
 	}
 
 	// ---- jobs ----

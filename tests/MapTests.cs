@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The map page (level select); its builders are StoreWorld's, in StoreTests.cs.
-public class MapTests : GameTest
+public class MapTests : StoreWorld
 {
 	static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
@@ -12,8 +12,7 @@ public class MapTests : GameTest
 	public void MapTeachesTheLevelsReachedAndPlaysItsVoiceOnlyOnTheFirstVisit()
 	{
 		PlayerPrefs.SetInt("UnlockMapLevel", 3);
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		var page = StoreWorld.LoadMap();
+		var page = OpenMap();
 		UnityHost.Run(1.5f);
 
 		Assert.Equal("MapPage", Scene);
@@ -29,67 +28,58 @@ public class MapTests : GameTest
 		Assert.False(page.adShadow.activeSelf);
 		Assert.NotNull(page.mapMat1.mainTexture);
 
-		page = StoreWorld.LoadMap();
+		page = LoadMap();
 		UnityHost.Run(1.5f);
 		Assert.Single(UnityHost.log.FindAll(l => l.EndsWith("Map/vo/0")));
 		Assert.False(page.adShadow.activeSelf);
 	}
 
 	[Fact]
-	public void AdShadowStaysWhileTheMapsInterstitialShows()
+	public void AdShadowStaysWhileTheMapsInterstitialShowsAndTheFullVersionHidesTheStoreButtonAndShowsNoAd()
 	{
-		StoreWorld.Android();
-		StoreWorld.interstitialReady = true;
+		Android();
+		interstitialReady = true;
 		GameDataManager.Instance.isFirstInMap = false;
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		var page = StoreWorld.LoadMap();
+		var page = OpenMap();
 		UnityHost.Run(1f);
 
-		Assert.Contains("sendScreenEvent(libiistyle_map)", StoreWorld.java);
-		Assert.Contains("showAd(0)", StoreWorld.java);
+		Assert.Contains(Analytics + ".sendScreenEvent(libiistyle_map)", java);
+		Assert.Contains(Ads + ".showAd(0)", java);
 		Assert.True(page.adShadow.activeSelf);
-		StoreWorld.Sdk("onAdsRemove", "0");
+		Sdk("onAdsRemove", "0");
 		Assert.False(page.adShadow.activeSelf);
-	}
 
-	[Fact]
-	public void FullVersionHidesTheStoreButtonAndShowsNoAd()
-	{
-		StoreWorld.Android();
-		StoreWorld.interstitialReady = true;
+		java.Clear();
 		PlayerPrefs.SetInt("full_version", 1); PlayerPrefs.SetInt("no_ads", 1);
-		GameDataManager.Instance.isFirstInMap = false;
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		var page = StoreWorld.LoadMap();
+		page = LoadMap();
 		UnityHost.Run(1.5f);
 
 		Assert.True(page.uiController.btnStore.gameObject.activeSelf);
 		Assert.False(page.StoreBtn.gameObject.activeInHierarchy);
 		Assert.False(page.adShadow.activeSelf);
-		Assert.DoesNotContain("showAd(0)", StoreWorld.java);
+		Assert.DoesNotContain(Ads + ".showAd(0)", java);
 	}
 
 	[Fact]
 	public void LevelOneGoesToPracticeAndAnUnlockedLevelToItsSceneAfterASecond()
 	{
 		PlayerPrefs.SetInt("UnlockMapLevel", 8);
-		PlayerPrefs.SetString("MapLevel_2", StoreWorld.HoursAgo(1));
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
+		PlayerPrefs.SetString("MapLevel_2", HoursAgo(1));
 		UnityHost.RegisterScene("HairPage", () => { });
 		UnityHost.RegisterScene("PracticePage", () => { });
-		var page = StoreWorld.LoadMap();
+		var page = OpenMap();
 		Assert.False(page.viewController.level_locks[1].activeSelf);
 		Assert.True(page.viewController.level_locks[2].activeSelf);
 
-		StoreWorld.ClickLevel("3");
+		ClickLevel("3");
 		UnityHost.Run(0.9f);
 		Assert.Equal("MapPage", Scene);
 		UnityHost.Run(1f);
 		Assert.Equal("HairPage", Scene);
 
-		StoreWorld.LoadMap();
+		LoadMap();
 		GameDataManager.Instance.isPractice = false;
-		StoreWorld.ClickLevel("1");
+		ClickLevel("1");
 		UnityHost.Run(2f);
 		Assert.Equal("PracticePage", Scene);
 		Assert.True(GameDataManager.Instance.isPractice);
@@ -98,44 +88,37 @@ public class MapTests : GameTest
 	[Fact]
 	public void LockedLevelOpensTheMiniStoreWhoseVideoUnlockLastsADay()
 	{
-		StoreWorld.Android();
-		PlayerPrefs.SetInt("UnlockMapLevel", 8);
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		var page = StoreWorld.LoadMap();
-		StoreWorld.ClickLevel("4");
-		UnityHost.Run(2f);
-		var mini = UnityEngine.Object.FindObjectOfType<IapPopUp>();
-		Assert.Equal("MiniIapPopup(Clone)", mini.name);
+		var mini = MiniStore("4");
+		var page = MapPageManager.Instance;
 		Assert.Equal(IapPopUp.IapShopType.Full_Level, mini.shopType);
 
 		mini.OnClickVideo();
-		StoreWorld.Sdk("onRewardResult", "MapLevel_4,1,false");
+		Sdk("onRewardResult", "MapLevel_4,1,false");
 		UnityHost.Run(3f);
 		Assert.True(mini);
 		Assert.True(page.viewController.level_locks[2].activeSelf);
 
-		StoreWorld.rewardReady = true;
+		rewardReady = true;
 		mini.OnClickVideo();
-		StoreWorld.Sdk("onRewardResult", "MapLevel_4,1,false");
+		Sdk("onRewardResult", "MapLevel_4,1,false");
 		UnityHost.Run(3f);
 		Assert.False(mini);
 		Assert.False(page.viewController.level_locks[2].activeSelf);
 		Assert.Equal("MapPage", Scene);
 
-		Assert.False(StoreWorld.LoadMap().viewController.level_locks[2].activeSelf);
-		PlayerPrefs.SetString("MapLevel_3", StoreWorld.HoursAgo(25));
-		Assert.True(StoreWorld.LoadMap().viewController.level_locks[2].activeSelf);
+		Assert.False(LoadMap().viewController.level_locks[2].activeSelf);
+		PlayerPrefs.SetString("MapLevel_3", HoursAgo(25));
+		Assert.True(LoadMap().viewController.level_locks[2].activeSelf);
 	}
 
 	[Fact]
 	public void LevelEightOpensTheWholeStore()
 	{
 		PlayerPrefs.SetInt("UnlockMapLevel", 8);
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		StoreWorld.LoadMap();
-		StoreWorld.ClickLevel("8");
+		OpenMap();
+		ClickLevel("8");
 		UnityHost.Run(2f);
-		var store = UnityEngine.Object.FindObjectOfType<IapPopUp>();
+		var store = Find<IapPopUp>();
 		Assert.Equal("IapPopUp(Clone)", store.name);
 		Assert.True(store.btnAllLevel.gameObject.activeSelf && store.btnAllContent.gameObject.activeSelf);
 	}
@@ -144,21 +127,20 @@ public class MapTests : GameTest
 	public void EveryFourthCompletedLevelAsksForARatingUntilRated()
 	{
 		for (int i = 0; i < 4; i++) UnlockManager.instance.SaveLvCompleteCount();
-		StoreWorld.Prefabs(); StoreWorld.MapScene();
-		StoreWorld.LoadMap();
+		OpenMap();
 		UnityHost.Run(2f);
-		var rate = UnityEngine.Object.FindObjectOfType<RateUsPopUp>();
+		var rate = Find<RateUsPopUp>();
 		Assert.NotNull(rate);
 
 		rate.OnClickRateUs();
 		UnityHost.Run(3f);
 		Assert.Contains("rateUs", UnityHost.log);
 		Assert.Equal(0, UnlockManager.instance.GetLvCompleteCount());
-		Assert.Null(UnityEngine.Object.FindObjectOfType<RateUsPopUp>());
+		Assert.Null(Find<RateUsPopUp>());
 
 		for (int i = 0; i < 4; i++) UnlockManager.instance.SaveLvCompleteCount();
-		StoreWorld.LoadMap();
+		LoadMap();
 		UnityHost.Run(2f);
-		Assert.Null(UnityEngine.Object.FindObjectOfType<RateUsPopUp>());
+		Assert.Null(Find<RateUsPopUp>());
 	}
 }

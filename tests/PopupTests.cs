@@ -34,39 +34,24 @@ public class PopupTests : GameTest
 
 	static Transform Stage()
 	{
-		var canvas = Make("Canvas", null, true);
-		canvas.tag = "Canvas";
-		foreach (var n in new[] { "BlockLayer", "BlockLayer2" })
-		{
-			var b = Make(n);
-			UnityHost.RegisterResource(n, b);
-			b.AddComponent<BlockLayer>().isAdBlock = n == "BlockLayer";
-		}
-		return canvas.transform;
+		RegisterPrefabs();
+		return MakeCanvas();
 	}
 
-	// a popup prefab in Resources: mask and container
 	static T Prefab<T>(string name, bool drop = false) where T : BasePopUp
 	{
-		var root = Make(name, null, true);
-		UnityHost.RegisterResource(name, root);
-		var p = root.AddComponent<T>();
-		p.mask = Ui<Image>("mask", root.transform);
-		p.container = (RectTransform)Make("container", root.transform, true).transform;
+		var p = MakePopup<T>(name);
 		p.animType = drop ? BasePopUp.AnimType.TopToCenter : BasePopUp.AnimType.Scale;
 		return p;
 	}
 
 	static T Ui<T>(string name, Transform parent) where T : Component { return Make(name, parent, true).AddComponent<T>(); }
-	static RectTransform Rt(string name, Transform parent) { return (RectTransform)Make(name, parent, true).transform; }
 
 	static BasePageManager.Asset A(string path, BasePageManager.AssetType type, bool res = false, bool cache = false)
 	{
 		return new BasePageManager.Asset { path = path, type = type, cache = cache, folder = res ? BasePageManager.AssetPath.Resources : BasePageManager.AssetPath.StreamingAssets };
 	}
 
-	static bool Playing(string clip) { return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip && s.clip.name == clip && s.isPlaying); }
-	static void Clip(string path) { UnityHost.RegisterResource(path, AudioClip.Create(path, 44100 * 20, 1, 44100, false)); }
 	static int Blockers() { return UnityEngine.Object.FindObjectsOfType<BlockLayer>().Length; }
 
 	[Fact]
@@ -150,8 +135,7 @@ public class PopupTests : GameTest
 		Page page = null;
 		UnityHost.RegisterScene("GamePage", () =>
 		{
-			var root = Make("Page");
-			root.SetActive(false);
+			var root = Inactive("Page");
 			page = root.AddComponent<Page>();
 			var bgCached = A(Bg, BasePageManager.AssetType.Texture2D, cache: true);
 			bgCached.warpMode = BasePageManager.Wrap.Repeat;
@@ -192,11 +176,10 @@ public class PopupTests : GameTest
 		view.preLoadTextures = new[] { A(STxt, BasePageManager.AssetType.Sprite), A("Icons/star", BasePageManager.AssetType.Texture2D, true) };
 		int ready = 0, shown = 0;
 		view.OnPreloaded += () => ready++;
-		var root = Make("Popup", canvas, true);
-		root.SetActive(false);
+		var root = Inactive("Popup", canvas, true);
 		var popup = root.AddComponent<Probe>();
 		popup.mask = Ui<Image>("mask", root.transform);
-		popup.container = Rt("container", root.transform);
+		popup.container = UI("container", root.transform);
 		popup.checkViewLoaded = view;
 		popup.onShowEvent.AddListener(() => shown++);
 		root.SetActive(true);
@@ -256,7 +239,7 @@ public class PopupTests : GameTest
 		UnityHost.RegisterResource("ConfirmPopUp", prefab);
 		var c = prefab.AddComponent<ConfirmPopUpController>();
 		c.mask = Ui<Image>("mask", prefab.transform);
-		c.container = Rt("container", prefab.transform);
+		c.container = UI("container", prefab.transform);
 		Ui<Button>("yes", c.container);
 		Ui<Button>("no", c.container);
 		SceneManager.LoadScene("DressPage");
@@ -301,7 +284,7 @@ public class PopupTests : GameTest
 		UnityHost.RegisterResource("GameTipAlertPop", prefab);
 		var t = prefab.AddComponent<GameTipPopUpController>();
 		t.mask = Ui<Image>("mask", prefab.transform);
-		t.container = Rt("container", prefab.transform);
+		t.container = UI("container", prefab.transform);
 		t.word = Ui<Text>("word", t.container);
 
 		var tip = GameTipPopUpController.CreateAlert();
@@ -362,7 +345,7 @@ public class PopupTests : GameTest
 	public void StoryBoardShowsItsPicturesPlaysTheVoiceAndClosesItselfWhenTheVoiceEnds()
 	{
 		Stage();
-		Clip("Story/1");
+		Clip("Story/1", 20);
 		var p = Prefab<StoryBoardPopup>("StoryBoardPopup");
 		p.bg = Ui<RawImage>("bg", p.container);
 		p.txtInfo = Ui<RawImage>("txt", p.container);
@@ -383,8 +366,7 @@ public class PopupTests : GameTest
 	[Fact]
 	public void RateUsSavesTheRatingAsksTheStoreAndWhyShowsTheOtherPage()
 	{
-		var java = AdapterTests.JavaSdk(new Dictionary<string, object>());
-		UnityHost.SetPlatform(RuntimePlatform.Android);
+		var java = JavaSdk();
 		Stage();
 		var p = Prefab<RateUsPopUp>("RateUsPopUp");
 		p.whyType = Make("why", p.container, true);
@@ -403,21 +385,20 @@ public class PopupTests : GameTest
 
 		other.OnClickRateUs();
 		Assert.Equal(1, PlayerPrefs.GetInt("rate_us"));
-		Assert.Contains(AdapterTests.Internal + ".rateUs()", java);
+		Assert.Contains(Internal + ".rateUs()", java);
 	}
 
 	static TalkUIController Talk()
 	{
-		var root = Make("Talk", null, true);
-		root.SetActive(false);
+		var root = Inactive("Talk", null, true);
 		var talk = root.AddComponent<TalkUIController>();
-		talk.leftBg = Rt("leftBg", root.transform);
-		talk.rightBg = Rt("rightBg", root.transform);
+		talk.leftBg = UI("leftBg", root.transform);
+		talk.rightBg = UI("rightBg", root.transform);
 		Ui<Text>("text", talk.leftBg);
 		Ui<Text>("text", talk.rightBg);
-		talk.rightTxt = Rt("girl", root.transform);
-		talk.leftTxt = Rt("coach", root.transform);
-		talk.btnNext = Rt("next", root.transform);
+		talk.rightTxt = UI("girl", root.transform);
+		talk.leftTxt = UI("coach", root.transform);
+		talk.btnNext = UI("next", root.transform);
 		root.SetActive(true);
 		return talk;
 	}
@@ -425,8 +406,8 @@ public class PopupTests : GameTest
 	[Fact]
 	public void TalkBubblesShowOnTheirSideWithVoiceAndNextButtonAndNextHidesThemThenMovesOn()
 	{
-		Clip("Talk/1");
-		Clip("Talk/2");
+		Clip("Talk/1", 20);
+		Clip("Talk/2", 20);
 		var talk = Talk();
 		talk.ShowLeft("Let's skate!", "Talk/1");
 		UnityHost.Run(0.9f);

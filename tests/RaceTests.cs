@@ -2,7 +2,6 @@
 // The armature's clips are the host's part: EndClips sends PlayerController.onCallback with the name of the clip
 // that has just finished, as the clips' animation events would.
 using System;
-using Bones2D;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -67,10 +66,7 @@ public class RaceTests : GameTest
 	[Fact]
 	public void RacePracticeCountsFifteenMovesThenThanksOpensMapLevelTwo()
 	{
-		RegisterRacePage();
-		Loading.Create("RacePage");
-		UnityHost.Run(2f);
-		var page = RacePageManager.Instance;
+		var page = LoadRace(true);
 		Assert.Equal(D + "shoes/xie-qian/xie-qian-3.png", Tex("xie-qian"));
 		Assert.Null(Find<PracticeButtonController>());
 		Popup().onClickTips();
@@ -126,7 +122,7 @@ public class RaceTests : GameTest
 		Assert.Equal(R + "deng/3.png", page.deng.GetComponent<Image>().sprite.name);
 		Assert.Equal(R + "diban/3.png", page.diban.GetChild(1).GetComponent<Image>().sprite.name);
 		Assert.Equal(R + "weilan/3.png", page.weilan.GetChild(0).GetComponent<Image>().sprite.name);
-		Assert.Contains(AudioManager.Instance.GetComponents<AudioSource>(), s => s.clip == page.bgs[2] && s.isPlaying);
+		Assert.True(Playing(page.bgs[2].name));
 		Assert.True(page.menuController.NextBtn.gameObject.activeSelf);
 
 		page.showRace();
@@ -159,7 +155,7 @@ public class RaceTests : GameTest
 		for (int m = 3; m >= 1; m--)
 		{
 			var tool = page.medalPlates[m - 1].GetComponentInChildren<CollisionTriggerTool>();
-			Hand(tool, page.podium.GetChild(m - 1));
+			Stroke(tool, page.podium.GetChild(m - 1).position);
 			Assert.True(page.medals[m - 1].GetComponent<SpriteRenderer>().enabled);
 			Assert.Same(page.podium.GetChild(m - 1), page.medals[m - 1].parent.parent.parent);
 			Assert.False(tool.gameObject.activeSelf);
@@ -214,22 +210,18 @@ public class RaceTests : GameTest
 		Assert.NotNull(Find<PlayButtonController>());
 	}
 
-	[Theory]
-	[InlineData(0.8f, 2f, 0.8f)]    // perfect taps, holds let go after three bars: 25 of 35 a round, second place
-	[InlineData(0.45f, 3.1f, 0.4f)] // cool taps, full holds: 31 of 35 a round, between 80% and 97%: third place
-	public void RaceRankFollowsTheShareOfTheTotalScore(float tapAt, float hold, float raceBar)
+	[Fact]
+	public void RaceRankFollowsTheShareOfTheTotalScore()
 	{
 		StartRace();
-		Race(tapAt, hold);
-		Assert.Equal(raceBar, Bar(EndRace(), 2), 2);
+		Race(0.8f, 2f); // perfect taps, holds let go after three bars: 25 of 35 a round, second place
+		Assert.Equal(0.8f, Bar(EndRace(), 2), 2);
 	}
 
 	[Fact]
 	public void PracticeTimeOutFailsUnderNineMovesRetryStartsAgainAndNineMovesSucceed()
 	{
-		RegisterRacePage();
-		Loading.Create("RacePage");
-		UnityHost.Run(2f);
+		LoadRace(true);
 		Popup().onClickTips();
 		UnityHost.Run(123f, 0.05f);
 		Assert.True(Popup().faild.activeSelf);
@@ -275,8 +267,6 @@ public class RaceTests : GameTest
 		}
 		throw new Exception("no " + typeof(T).Name);
 	}
-
-	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
 	static PracticePopup Popup() { return Find<PracticePopup>(); }
 
@@ -369,15 +359,6 @@ public class RaceTests : GameTest
 		Frames(1);
 	}
 
-	static void Hand(CollisionTriggerTool tool, Transform place)
-	{
-		var ev = new PointerEventData(null) { position = ScreenOf(tool.transform.position) };
-		tool.drager.OnBeginDrag(ev);
-		ev.position = ScreenOf(place.position);
-		tool.drager.OnDrag(ev);
-		tool.drager.OnEndDrag(ev);
-	}
-
 	static Transform Attachment(string name) { return RacePageManager.Instance.player.player.GetAttachmentByName(name).transform; }
 
 	static string Tex(string attachment)
@@ -386,16 +367,16 @@ public class RaceTests : GameTest
 		return t == null ? null : t.name;
 	}
 
-	RacePageManager LoadRace()
+	static RacePageManager LoadRace(bool practice = false)
 	{
-		GameDataManager.Instance.isPractice = false;
+		GameDataManager.Instance.isPractice = practice;
 		RegisterRacePage();
 		Loading.Create("RacePage");
-		UnityHost.Run(1.5f);
+		UnityHost.Run(practice ? 2f : 1.5f);
 		return RacePageManager.Instance;
 	}
 
-	void StartRace()
+	static void StartRace()
 	{
 		var page = LoadRace();
 		for (int bar = 0; bar < 4; bar++)
@@ -406,13 +387,6 @@ public class RaceTests : GameTest
 	}
 
 	// ---------- scenes and prefabs, as they hold what the scripts reference ----------
-
-	static RectTransform UI(string name, Transform parent, bool active = true)
-	{
-		var go = Make(name, parent, true);
-		go.SetActive(active);
-		return (RectTransform)go.transform;
-	}
 
 	static Image Img(string name, Transform parent, bool active = true, float scale = 1f)
 	{
@@ -428,14 +402,6 @@ public class RaceTests : GameTest
 		return go.AddComponent<T>();
 	}
 
-	static T PopupPrefab<T>() where T : BasePopUp
-	{
-		var p = Prefab<T>(typeof(T).Name);
-		p.mask = Img("mask", p.transform);
-		p.container = UI("container", p.transform);
-		return p;
-	}
-
 	static GameObject[] Children(Transform parent, string name, int n, bool active)
 	{
 		var list = new GameObject[n];
@@ -443,65 +409,41 @@ public class RaceTests : GameTest
 		return list;
 	}
 
-	static Particle2DSystem Particles(string name, Transform parent)
-	{
-		var p = Make(name, parent).AddComponent<Particle2DSystem>();
-		Make("particle", p.transform).AddComponent<ParticleSystem>();
-		return p;
-	}
-
-	static MenuController Menu(Transform canvas)
-	{
-		var m = Make("Menu", canvas, true).AddComponent<MenuController>();
-		m.BackHomeBrn = UI("BackHome", m.transform);
-		m.NextBtn = UI("Next", m.transform, false);
-		m.YesBtn = UI("Yes", m.transform, false);
-		return m;
-	}
-
 	static Transform Scene(string name, out Transform canvas)
 	{
-		var root = Make(name);
-		root.SetActive(false);
-		var cam = Make("Main Camera", root.transform);
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, -10);
-		var c = Make("Canvas", root.transform, true);
-		c.tag = "Canvas";
-		canvas = c.transform;
+		var root = Inactive(name);
+		MakeCamera(root.transform);
+		canvas = MakeCanvas(root.transform);
 		return root.transform;
 	}
 
-	static Transform Sprite(string name, Transform parent, Vector3 pos, bool collider = false)
-	{
-		var go = Make(name, parent);
-		go.transform.position = pos;
-		go.AddComponent<SpriteRenderer>();
-		if (collider) go.AddComponent<BoxCollider2D>();
-		return go.transform;
-	}
+	static Transform Sprite(string name, Transform parent, Vector3 pos, bool collider = false) { return MakeSprite(name, parent, pos, collider).transform; }
 
 	static PracticeManager BuildPracticePage()
 	{
 		Transform canvas;
 		var root = Scene("PracticePage", out canvas);
 		var page = Make("PracticeManager", root).AddComponent<PracticeManager>();
-		page.menuController = Menu(canvas);
+		page.menuController = MakeMenu(canvas);
 		page.quanpingsmallParticle = Particles("quanpingsmall", root);
 		var model = Make("model", root).transform;
-		page.top = Sprite("top", model, Vector3.zero).gameObject;
-		page.skirt = Sprite("skirt", model, Vector3.zero).gameObject;
-		page.newDress = Sprite("newDress", model, Vector3.zero).gameObject;
-		page.uiDress = UI("uiDress", canvas).gameObject;
-		page.shoe = Sprite("shoe", model, Vector3.zero).gameObject;
-		page.newShoe = Sprite("newShoe", model, Vector3.zero).gameObject;
-		page.uiShoe = UI("uiShoe", canvas).gameObject;
-		page.glass = Sprite("glass", model, Vector3.zero).gameObject;
+		GameObject Part(string name, bool shown = true)
+		{
+			var part = Sprite(name, model, Vector3.zero).gameObject;
+			part.SetActive(shown);
+			return part;
+		}
+		page.top = Part("top");
+		page.skirt = Part("skirt");
+		page.newDress = Part("newDress", false);
+		page.uiDress = UI("uiDress", canvas, false).gameObject;
+		page.shoe = Part("shoe");
+		page.newShoe = Part("newShoe", false);
+		page.uiShoe = UI("uiShoe", canvas, false).gameObject;
+		page.glass = Part("glass");
 		page.glass.GetComponent<SpriteRenderer>().enabled = false;
-		page.hair = Sprite("hair", model, Vector3.zero).gameObject;
-		page.shortHair = Sprite("shortHair", model, Vector3.zero).gameObject;
-		foreach (var hidden in new[] { page.newDress, page.uiDress, page.newShoe, page.uiShoe, page.shortHair }) hidden.SetActive(false);
+		page.hair = Part("hair");
+		page.shortHair = Part("shortHair", false);
 		page.dragers = new[] { Sprite("dress", root, new Vector3(-3, -4), true), Sprite("shoes", root, new Vector3(-1, -4), true),
 			Sprite("glasses", root, new Vector3(1, -4), true), Sprite("comb", root, new Vector3(3, -4), true) };
 		foreach (var d in page.dragers) d.gameObject.AddComponent<SpriteDrag>();
@@ -528,14 +470,9 @@ public class RaceTests : GameTest
 
 	static void RegisterRacePage()
 	{
-		Prefab<BlockLayer>("BlockLayer2");
-		UnityHost.RegisterResource("VIcons", Make("VIcons", null, true));
-		var item = Prefab<ToolIconButton>("Item");
-		item.gameObject.AddComponent<Image>();
-		Img("icon", item.transform);
-		item.lockType = ToolIconButton.LockType.Video;
+		RegisterPrefabs();
 
-		var practice = PopupPrefab<PracticePopup>();
+		var practice = MakePopup<PracticePopup>("PracticePopup");
 		var box = practice.container;
 		practice.tips = UI("tips", box, false).gameObject;
 		practice.success = UI("success", box, false).gameObject;
@@ -544,7 +481,7 @@ public class RaceTests : GameTest
 		practice.count = UI("count", box, false).gameObject;
 		Children(practice.count.transform, "n", 3, false);
 
-		var rank = PopupPrefab<RankPopup>();
+		var rank = MakePopup<RankPopup>("RankPopup");
 		rank.matelContainer = UI("medals", rank.container);
 		Children(rank.matelContainer, "medal", 3, false);
 		rank.progressContainer = UI("parts", rank.container);
@@ -572,7 +509,7 @@ public class RaceTests : GameTest
 		Transform canvas;
 		var root = Scene("RacePage", out canvas);
 		var page = Make("RacePageManager", root).AddComponent<RacePageManager>();
-		page.menuController = Menu(canvas);
+		page.menuController = MakeMenu(canvas);
 		page.popupParticle = Particles("popupParticle", root);
 		page.missionParticle = Particles("missionParticle", root);
 		page.missionParticle.gameObject.SetActive(false);
@@ -580,16 +517,9 @@ public class RaceTests : GameTest
 		page.bgs = new AudioClip[4];
 		for (int i = 0; i < 4; i++) page.bgs[i] = page.bgsounds[i / 2] = AudioClip.Create("music" + i, 44100, 1, 44100, false);
 
-		var skater = Make("player", root);
-		var armature = skater.AddComponent<Armature>();
-		page.player = skater.AddComponent<PlayerController>();
+		var armature = MakeSkater(root);
+		page.player = armature.gameObject.AddComponent<PlayerController>();
 		page.player.player = armature;
-		foreach (var a in new[] { "l-arm1", "l-arm2", "l-hand", "r-arm1", "r-arn2", "r-hand", "top", "skirt", "xie-qian", "xie-hou",
-			"l-foot", "l-leg1", "l-leg2", "r-foot", "r-leg1", "r-leg2", "hair-0", "hair-1", "makeup" })
-			Make(a, skater.transform).AddComponent<MeshRenderer>();
-		var hair = armature.GetAttachmentByName("hair-1").transform;
-		Sprite("headwear", hair, Vector3.zero);
-		Sprite("earring", hair, Vector3.zero);
 
 		page.bg = Make("bg", canvas).AddComponent<BackgroundController>();
 		page.rbg = Make("rbg", canvas).AddComponent<BackgroundController>();

@@ -9,31 +9,11 @@ using Xunit;
 
 public class ToolkitTests : GameTest
 {
-	public ToolkitTests()
-	{
-		var cam = Make("Main Camera");
-		cam.tag = "MainCamera";
-		cam.transform.position = new Vector3(0, 0, -10);
-		cam.AddComponent<Camera>();
-	}
+	public ToolkitTests() { MakeCamera(); }
 
 	static Vector3 ScreenAt(float x, float y) { return Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)); }
 	static void Mouse(float x, float y, bool pressed) { UnityHost.SetMouse(ScreenAt(x, y), pressed); UnityHost.Step(); }
 	static PointerEventData Pointer(float x, float y) { return new PointerEventData(null) { position = ScreenAt(x, y) }; }
-
-	static AudioClip Clip(string path)
-	{
-		var clip = AudioClip.Create(path, 44100, 1, 44100, false);
-		UnityHost.RegisterResource(path, clip);
-		return clip;
-	}
-
-	static bool Playing(AudioClip clip)
-	{
-		foreach (var s in AudioManager.Instance.GetComponents<AudioSource>())
-			if (s.clip == clip && s.isPlaying) return true;
-		return false;
-	}
 
 	static Texture2D Tex(int size, Color c)
 	{
@@ -85,16 +65,14 @@ public class ToolkitTests : GameTest
 		public Sprite idle, used;
 		public BoxCollider2D face;
 		public GameObject shadow, draggingTips;
-		public AudioClip loop;
 		public int hovers, ends;
 	}
 
 	static SpriteTool BuildSpriteTool()
 	{
 		var s = new SpriteTool();
-		s.loop = Clip("Spa/scrub_loop");
-		var root = Make("Scene");
-		root.SetActive(false);
+		Clip("Spa/scrub_loop");
+		var root = Inactive("Scene");
 		s.face = Box("face", root.transform, 2, 0, 1, 1);
 		var go = Make("brush", root.transform);
 		go.transform.position = new Vector3(-2, 0, 0);
@@ -129,7 +107,7 @@ public class ToolkitTests : GameTest
 		Assert.True(s.face.enabled);
 		Assert.False(s.shadow.activeSelf);
 		Assert.True(s.draggingTips.activeSelf);
-		Assert.True(Playing(s.loop));
+		Assert.True(Playing("Spa/scrub_loop"));
 
 		Mouse(1, 0.2f, true);
 		Assert.Equal(0, s.hovers);
@@ -143,7 +121,7 @@ public class ToolkitTests : GameTest
 		Assert.Same(s.idle, s.render.sprite);
 		Assert.False(s.face.enabled);
 		Assert.Null(s.tool.hoverCollider2D);
-		Assert.False(Playing(s.loop));
+		Assert.False(Playing("Spa/scrub_loop"));
 		Assert.Equal(1, s.ends);
 	}
 
@@ -174,11 +152,9 @@ public class ToolkitTests : GameTest
 	[Fact]
 	public void EyeshadowDiamondStaysWhereItIsDroppedOnTheEye()
 	{
-		var page = Make("MakeupPage");
-		page.SetActive(false);
+		var page = Inactive("MakeupPage");
 		GamePageManager.gamePageInstance = page.AddComponent<MakeupPageManager>();
-		var popGo = Make("EyeshadowDiyPopup");
-		popGo.SetActive(false);
+		var popGo = Inactive("EyeshadowDiyPopup");
 		var popup = popGo.AddComponent<EyeshadowDiyPopup>();
 		var stickers = Make("stickers");
 		popup._leftStickerContainer = stickers.transform;
@@ -219,8 +195,7 @@ public class ToolkitTests : GameTest
 	[Fact]
 	public void CollisionToolHoversTheColliderUnderItsTipLeavesItAndEndsOnDrop()
 	{
-		var root = Make("Canvas", null, true);
-		root.SetActive(false);
+		var root = Inactive("Canvas", null, true);
 		var dirt = Box("dirt", root.transform, 2, 0, 1, 1);
 		Box("cheek", root.transform, 0, -2, 1, 1);
 		var tool = BuildCollisionTool(root.transform, dirt);
@@ -258,8 +233,7 @@ public class ToolkitTests : GameTest
 	[Fact]
 	public void UGUIDragFollowsThePointerAndBackPositionTweensHomeThenReports()
 	{
-		var root = Make("Canvas", null, true);
-		root.SetActive(false);
+		var root = Inactive("Canvas", null, true);
 		var hair = Box("hair", root.transform, 2, 0, 1, 1);
 		var tool = BuildCollisionTool(root.transform, hair);
 		UGUIDrag home = null;
@@ -300,8 +274,7 @@ public class ToolkitTests : GameTest
 	static Scribble BuildScribble(string lockId = null)
 	{
 		var s = new Scribble();
-		var root = Make("Canvas", null, true);
-		root.SetActive(false);
+		var root = Inactive("Canvas", null, true);
 		s.painter = Painter("face", root.transform, 4);
 		var toolGo = Make("lipstick", root.transform, true);
 		toolGo.transform.position = new Vector3(3, -4, 0);
@@ -368,9 +341,7 @@ public class ToolkitTests : GameTest
 	[Fact]
 	public void ScribbleMutlToolDraggedPaintsEveryCanvasAtItsTipAndCompletesOnce()
 	{
-		var loop = AudioClip.Create("brush_loop", 44100, 1, 44100, false);
-		var root = Make("Canvas", null, true);
-		root.SetActive(false);
+		var root = Inactive("Canvas", null, true);
 		var lips = Painter("lips", root.transform, 2);
 		var gloss = Painter("gloss", root.transform, 4);
 		var area = Box("lipArea", root.transform, 0, 0, 1.2f, 0.4f);
@@ -387,7 +358,7 @@ public class ToolkitTests : GameTest
 		tool.penTex = Tex(3, Color.white);
 		tool.sourceTex = Tex(16, Color.red);
 		tool.check = check;
-		tool.dragingToolSound = loop;
+		tool.dragingToolSound = AudioClip.Create("brush_loop", 44100, 1, 44100, false);
 		int completes = 0;
 		tool.OnCheckComplete.AddListener(() => completes++);
 		root.SetActive(true);
@@ -395,7 +366,7 @@ public class ToolkitTests : GameTest
 
 		drag.OnBeginDrag(Pointer(-3, 0.5f));
 		Assert.Same(tool, BaseTool.currentTool);
-		Assert.True(Playing(loop));
+		Assert.True(Playing("brush_loop"));
 		drag.OnDrag(Pointer(-0.6f, 0.5f));
 		drag.OnDrag(Pointer(0, 0.5f));
 		Assert.InRange(check.Progress, 0.4f, 0.85f);
@@ -409,7 +380,7 @@ public class ToolkitTests : GameTest
 
 		drag.OnDrag(Pointer(-0.6f, 0.5f));
 		drag.OnEndDrag(Pointer(-0.6f, 0.5f));
-		Assert.False(Playing(loop));
+		Assert.False(Playing("brush_loop"));
 		drag.OnBeginDrag(Pointer(-0.6f, 0.5f));
 		drag.OnDrag(Pointer(0.6f, 0.5f));
 		Assert.Equal(1, completes);
@@ -434,27 +405,17 @@ public class ToolkitTests : GameTest
 	[Fact]
 	public void LockedToolUnlocksWhenTheRewardedAdIsWatchedAndThenPaints()
 	{
-		UnityHost.SetPlatform(RuntimePlatform.Android);
-		var shown = new List<object>();
-		UnityHost.RegisterJava("com.common.android.ads.AdsManager", (self, member, args) =>
-		{
-			if (member != "showAd") return null;
-			shown.Add(args[0]);
-			return true;
-		});
-		foreach (var java in new[] { "com.common.android.InternalInterfaceManager", "com.common.android.permission.PermissionHelper", "com.common.android.iap.SSCIAPHelper" })
-			UnityHost.RegisterJava(java, (self, member, args) => null);
+		var java = JavaSdk((member, args) => member == "showAd" ? true : null);
 		var s = BuildScribble("lipstick_3");
-		var sdk = PluginManager.Instance.gameObject;
 
 		Click(s.tool);
-		Assert.Equal(new object[] { (int)AdType.AdTypeRewardedAds }, shown);
-		sdk.SendMessage("onRewardResult", "lipstick_3,1,true");
+		Assert.Equal(new[] { Ads + ".showAd(2)" }, java.FindAll(c => c.Contains("showAd")));
+		Sdk("onRewardResult", "lipstick_3,1,true");
 		Assert.False(PlayerPrefs.HasKey("lipstick_3"));
 		Click(s.tool);
 		Assert.Null(BaseTool.currentTool);
 
-		sdk.SendMessage("onRewardResult", "lipstick_3,1,false");
+		Sdk("onRewardResult", "lipstick_3,1,false");
 		Assert.True(PlayerPrefs.HasKey("lipstick_3"));
 		Assert.True(UnlockManager.instance.GetToolUnlockStatus(s.tool));
 		Click(s.tool);

@@ -20,8 +20,7 @@ public class WidgetTests : GameTest
 
 	static T Scene<T>(string name, bool ui = false) where T : Component
 	{
-		var go = Make(name, null, ui);
-		go.SetActive(false);
+		var go = Inactive(name, null, ui);
 		return go.AddComponent<T>();
 	}
 
@@ -29,7 +28,7 @@ public class WidgetTests : GameTest
 	public void ProgressBarClampsItsValueAndFillsTheBar()
 	{
 		var bar = Scene<ProgressBar>("ProgressBar", true);
-		bar.lights = (RectTransform)Make("lights", bar.transform, true).transform;
+		bar.lights = UI("lights", bar.transform);
 		bar.lights.anchoredPosition = new Vector2(270, 0);
 		var fill = Make("probar", bar.transform, true).AddComponent<Image>();
 		fill.fillAmount = 0;
@@ -91,7 +90,7 @@ public class WidgetTests : GameTest
 	[Fact]
 	public void LogoBouncesOncePerTapWithItsVoice()
 	{
-		UnityHost.RegisterResource("Home/femalelogo0011", AudioClip.Create("Home/femalelogo0011", 44100 * 5, 1, 44100, false));
+		Clip("Home/femalelogo0011", 5);
 		var logo = Scene<LogoController>("Logo", true);
 		logo.transform.localScale = Vector3.one * 0.9f;
 		logo.gameObject.SetActive(true);
@@ -116,10 +115,7 @@ public class WidgetTests : GameTest
 	[Fact]
 	public void EyeFollowsThePressedMouseInsideItsRadiusAndReturnsWhenReleased()
 	{
-		var cam = Make("Main Camera");
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, -10);
+		MakeCamera();
 		var face = Make("face");
 		face.transform.position = new Vector3(1, 1, 0);
 		var eye = Scene<EyeFollowMouse>("eye");
@@ -146,12 +142,7 @@ public class WidgetTests : GameTest
 	[Fact]
 	public void BlockLayersStackAndGoLastFirstAndTheAdBlockerShowsOnlyOnce()
 	{
-		foreach (var n in new[] { "BlockLayer", "BlockLayer2", "BlockLayer3" })
-		{
-			var b = Make(n);
-			UnityHost.RegisterResource(n, b);
-			b.AddComponent<BlockLayer>().isAdBlock = n == "BlockLayer";
-		}
+		RegisterPrefabs();
 		string[] Shown() { return Object.FindObjectsOfType<BlockLayer>().Select(b => b.name).ToArray(); }
 
 		BlockLayer.Show();
