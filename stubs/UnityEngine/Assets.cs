@@ -44,7 +44,6 @@ namespace UnityEngine
 			if (wrapMode == TextureWrapMode.Repeat) return ((v % size) + size) % size;
 			return Mathf.Clamp(v, 0, size - 1);
 		}
-		public Color GetPixelBilinear(float u, float v) { return GetPixel(Mathf.FloorToInt(u * width), Mathf.FloorToInt(v * height)); }
 		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
@@ -53,7 +52,6 @@ namespace UnityEngine
 				for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_pixels[(y + j) * width + x + i];
 			return r;
 		}
-		public Color32[] GetPixels32() { return Array.ConvertAll(m_pixels, c => (Color32)c); }
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = c; }
 		public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, m_pixels.Length); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
@@ -61,10 +59,8 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++) m_pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
 		}
-		public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-		public bool Resize(int w, int h) { width = w; height = h; m_pixels = new Color[w * h]; return true; }
 
 		// the screen is not rendered here: reading it gives a transparent block
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -139,18 +135,11 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		Dictionary<string, object> m_props = new Dictionary<string, object>();
 		public Shader shader;
+		public Texture mainTexture;
+		public Color color = Color.white;
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; m_props = new Dictionary<string, object>(source.m_props); name = source.name; }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture GetTexture(string n) { object v; return m_props.TryGetValue(n, out v) ? (Texture)v : null; }
-		public void SetTexture(string n, Texture t) { m_props[n] = t; }
-		public Color GetColor(string n) { object v; return m_props.TryGetValue(n, out v) ? (Color)v : Color.white; }
-		public void SetColor(string n, Color c) { m_props[n] = c; }
-		public float GetFloat(string n) { object v; return m_props.TryGetValue(n, out v) ? (float)v : 0f; }
-		public void SetFloat(string n, float f) { m_props[n] = f; }
+		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; name = source.name; }
 		protected internal override Object CloneAsset() { return new Material(this); }
 	}
 
@@ -167,9 +156,7 @@ namespace UnityEngine
 			get { if (m_material == null) m_material = new Material((Shader)null); return m_material; }
 			set { m_material = value; }
 		}
-		public Material[] materials { get { return new[] { material }; } set { m_material = value.Length > 0 ? value[0] : null; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		public bool isVisible { get { return m_enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -178,7 +165,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
 		public Vector2 size;
 		public override Bounds bounds
 		{
@@ -192,16 +178,9 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
-		public float depth;
-		public Color backgroundColor;
-		public CameraClearFlags clearFlags;
-		public int cullingMask = -1;
 		public static Camera main
 		{
 			get
@@ -216,8 +195,6 @@ namespace UnityEngine
 			}
 		}
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 		float UnitsPerPixel { get { return orthographicSize * 2f / Screen.height; } }
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
@@ -229,9 +206,6 @@ namespace UnityEngine
 			Vector3 c = transform.position;
 			return new Vector3((p.x - c.x) / UnitsPerPixel + Screen.width / 2f, (p.y - c.y) / UnitsPerPixel + Screen.height / 2f, p.z - c.z);
 		}
-		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
-		public void Render() { }
 	}
 
 	public class Collider2D : Behaviour
@@ -294,12 +268,9 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		public float length { get; private set; }
-		public int frequency { get; private set; }
-		public int samples { get; private set; }
-		public int channels { get; private set; }
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+			return new AudioClip { name = name, length = (float)lengthSamples / frequency };
 		}
 	}
 
@@ -307,12 +278,9 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		internal float m_startTime = -1;
-		internal int m_oneShots;
 		internal float m_oneShotsEnd;
 		public bool isPlaying
 		{
@@ -322,16 +290,13 @@ namespace UnityEngine
 				return Time.time < m_oneShotsEnd;
 			}
 		}
-		public float time { get { return m_startTime < 0 || clip == null ? 0 : (Time.time - m_startTime) % Math.Max(clip.length, 1e-3f); } }
 		public void Play() { m_startTime = Time.time; }
-		public void PlayDelayed(float delay) { m_startTime = Time.time + delay; }
 		public void Stop() { m_startTime = -1; m_oneShotsEnd = 0; }
 		public void Pause() { m_startTime = -1; }
 		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
 		public void PlayOneShot(AudioClip c, float volumeScale)
 		{
 			if (c == null) return;
-			m_oneShots++;
 			m_oneShotsEnd = Math.Max(m_oneShotsEnd, Time.time + c.length);
 		}
 	}
@@ -339,14 +304,12 @@ namespace UnityEngine
 	public static class AudioListener
 	{
 		public static float volume = 1f;
-		public static bool pause;
 	}
 
 	public class ParticleSystem : Component
 	{
 		bool m_playing;
 		public bool isPlaying { get { return m_playing; } }
-		public bool isStopped { get { return !m_playing; } }
 		public void Play() { Play(true); }
 		public void Play(bool withChildren)
 		{
@@ -360,7 +323,6 @@ namespace UnityEngine
 			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) p.m_playing = false;
 		}
 		public void Pause() { m_playing = false; }
-		public void Clear() { }
 	}
 
 	public struct AnimatorStateInfo
@@ -375,24 +337,17 @@ namespace UnityEngine
 	{
 		string m_state;
 		float m_stateTime;
-		Dictionary<string, object> m_params = new Dictionary<string, object>();
 		public float speed = 1f;
 		public void Play(string stateName) { Play(stateName, -1, 0f); }
 		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
 		public void Play(string stateName, int layer, float normalizedTime) { m_state = stateName; m_stateTime = normalizedTime; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { m_name = m_state, m_time = m_stateTime }; }
-		public void SetTrigger(string name) { m_params[name] = true; }
-		public void SetBool(string name, bool value) { m_params[name] = value; }
-		public bool GetBool(string name) { object v; return m_params.TryGetValue(name, out v) && (bool)v; }
-		public void SetInteger(string name, int value) { m_params[name] = value; }
-		public void SetFloat(string name, float value) { m_params[name] = value; }
 	}
 
 	public class TextAsset : Object
 	{
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; private set; }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 	}
 
 	// reads file:// URLs (the only kind the game loads); done on the next frame
@@ -414,9 +369,6 @@ namespace UnityEngine
 		}
 		public bool isDone { get { return Time.frameCount >= m_doneFrame; } }
 		public override bool keepWaiting { get { return !isDone; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public byte[] bytes { get { return m_bytes ?? new byte[0]; } }
-		public string text { get { return m_bytes == null ? "" : System.Text.Encoding.UTF8.GetString(m_bytes); } }
 		public Texture2D texture
 		{
 			get
@@ -428,7 +380,6 @@ namespace UnityEngine
 			}
 		}
 		public Texture2D textureNonReadable { get { return texture; } }
-		public void LoadImageIntoTexture(Texture2D tex) { if (m_bytes != null) tex.LoadImage(m_bytes); }
 		public void Dispose() { }
 	}
 
@@ -441,7 +392,6 @@ namespace UnityEngine
 	// objects the host registered under a path, else image files under UnityHost.resourcesPath
 	public static class Resources
 	{
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
@@ -462,7 +412,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
@@ -486,20 +435,11 @@ namespace UnityEngine
 			}
 			return list.ToArray();
 		}
-		public static void UnloadUnusedAssets() { }
 	}
 
 	public class Canvas : Behaviour
 	{
 		public int sortingOrder;
-		public bool overrideSorting;
 		public Camera worldCamera;
-	}
-
-	public class CanvasGroup : Behaviour
-	{
-		public float alpha = 1f;
-		public bool interactable = true;
-		public bool blocksRaycasts = true;
 	}
 }

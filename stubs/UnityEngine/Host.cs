@@ -10,7 +10,6 @@ namespace UnityEngine
 	public static class UnityHost
 	{
 		public static List<string> log = new List<string>();
-		public static bool echoLog;
 		public static string streamingAssetsPath = "";
 		public static string persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent");
 		public static string resourcesPath = "";
@@ -65,23 +64,16 @@ namespace UnityEngine
 	{
 		public static float timeScale = 1f;
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - s_levelStart; } }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime = 0.02f;
-		internal static float s_levelStart;
 
-		internal static void Reset() { timeScale = 1f; deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = s_levelStart = 0; frameCount = 0; }
+		internal static void Reset() { timeScale = 1f; deltaTime = time = realtimeSinceStartup = 0; frameCount = 0; }
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
-			unscaledTime += dt;
 			realtimeSinceStartup += dt;
 		}
 	}
@@ -101,34 +93,23 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return button == 0 && s_pressed; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
-		public static int touchCount { get { return 0; } }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKey(KeyCode key) { return false; }
 	}
-
-	public enum KeyCode { None, Escape, Space, Return }
 
 	public static class Screen
 	{
 		public static int width = 768;
 		public static int height = 1024;
-		public static float dpi { get { return 160f; } }
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
 		public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static string streamingAssetsPath { get { return UnityHost.streamingAssetsPath; } }
 		public static string persistentDataPath { get { return UnityHost.persistentDataPath; } }
 		public static int targetFrameRate = -1;
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
-		public static void Quit() { Debug.Log("Application.Quit"); }
 	}
 
 	public static class Debug
@@ -137,30 +118,20 @@ namespace UnityEngine
 		{
 			string line = kind + (message == null ? "Null" : message.ToString());
 			UnityHost.log.Add(line);
-			if (UnityHost.echoLog) Console.WriteLine(line);
 		}
 		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
-		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogError(object message, Object context) { Write("Error: ", message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
-		public static void LogException(Exception e) { Write("Exception: ", e); }
 	}
 
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, object> s_prefs = new Dictionary<string, object>();
 		public static int GetInt(string key, int defaultValue = 0) { object v; return s_prefs.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { object v; return s_prefs.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { object v; return s_prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static void SetInt(string key, int value) { s_prefs[key] = value; }
-		public static void SetFloat(string key, float value) { s_prefs[key] = value; }
 		public static void SetString(string key, string value) { s_prefs[key] = value; }
 		public static bool HasKey(string key) { return s_prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { s_prefs.Remove(key); }
 		public static void DeleteAll() { s_prefs.Clear(); }
 		public static void Save() { }
 	}
@@ -169,8 +140,6 @@ namespace UnityEngine
 	{
 		static readonly string[] s_names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "meihei" };
 		public static int NameToLayer(string layerName) { return Array.IndexOf(s_names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_names.Length ? s_names[layer] : ""; }
-		public static int GetMask(params string[] names) { int m = 0; foreach (var n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
 	}
 }
 
@@ -179,26 +148,17 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool IsValid() { return !string.IsNullOrEmpty(name); }
 	}
-
-	public enum LoadSceneMode { Single, Additive }
 
 	public static class SceneManager
 	{
 		internal static string s_active = "";
 		public static Scene GetActiveScene() { return new Scene { name = s_active }; }
 
-		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		public static void LoadScene(string sceneName)
 		{
 			if (World.inFrame) World.pendingScene = sceneName;
 			else Build(sceneName);
-		}
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			World.pendingScene = sceneName;
-			return new AsyncOperation { m_doneFrame = Time.frameCount + 1 };
 		}
 
 		internal static void Build(string sceneName)
@@ -212,7 +172,6 @@ namespace UnityEngine.SceneManagement
 			foreach (var go in World.objects.ToArray())
 				if (go.transform.m_parent == null && !go.m_dontDestroy && !go.m_asset) World.DestroyNow(go);
 			s_active = sceneName;
-			Time.s_levelStart = Time.time;
 			build();
 		}
 	}

@@ -8,9 +8,7 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
-	public sealed class WaitForSecondsRealtime : YieldInstruction { internal float m_seconds; public WaitForSecondsRealtime(float seconds) { m_seconds = seconds; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -19,25 +17,11 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 		public virtual void Reset() { }
 	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
 		internal int m_doneFrame;
 		public bool isDone { get { return Time.frameCount >= m_doneFrame; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -48,7 +32,6 @@ namespace UnityEngine
 		internal bool m_done;
 		internal int m_resumeFrame;
 		internal float m_resumeTime = -1;
-		internal float m_resumeRealtime = -1;
 		internal Coroutine m_waitFor;
 		internal AsyncOperation m_waitOp;
 		internal bool m_endOfFrame;
@@ -58,7 +41,6 @@ namespace UnityEngine
 	{
 		internal List<Coroutine> m_coroutines = new List<Coroutine>();
 
-		public bool useGUILayout;
 		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -76,32 +58,19 @@ namespace UnityEngine
 			World.Resume(c);
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			MethodInfo m = World.FindMessage(GetType(), methodName, value);
-			return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
-		}
 		public void StopCoroutine(Coroutine c) { if (c != null) World.Stop(c); }
 		public void StopCoroutine(IEnumerator routine)
 		{
 			foreach (var c in m_coroutines.ToArray()) if (c.m_routine == routine) World.Stop(c);
 		}
-		public void StopCoroutine(string methodName)
-		{
-			foreach (var c in m_coroutines.ToArray()) if (c.m_routine.GetType().Name.Contains("<" + methodName + ">")) World.Stop(c);
-		}
 		public void StopAllCoroutines() { foreach (var c in m_coroutines.ToArray()) World.Stop(c); }
 
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		public void Invoke(string methodName, float time)
 		{
-			World.invokes.Add(new World.Invocation { owner = this, method = methodName, time = Time.time + time, repeat = repeatRate });
+			World.invokes.Add(new World.Invocation { owner = this, method = methodName, time = Time.time + time });
 		}
 		public void CancelInvoke() { World.invokes.RemoveAll(i => i.owner == (object)this); }
 		public void CancelInvoke(string methodName) { World.invokes.RemoveAll(i => i.owner == (object)this && i.method == methodName); }
-		public bool IsInvoking() { return World.invokes.Exists(i => i.owner == (object)this); }
-		public bool IsInvoking(string methodName) { return World.invokes.Exists(i => i.owner == (object)this && i.method == methodName); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
@@ -109,10 +78,4 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
 }

@@ -7,7 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Object
@@ -17,9 +16,7 @@ namespace UnityEngine
 		internal int m_id = s_nextId++;
 		string m_name = "";
 		public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
-		public HideFlags hideFlags;
 
-		public int GetInstanceID() { return m_id; }
 		internal virtual bool IsDestroyed() { return m_destroyed; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.IsDestroyed(); }
@@ -120,8 +117,6 @@ namespace UnityEngine
 		}
 		public string tag { get { return m_tag; } set { m_tag = value; } }
 		public int layer;
-		public bool CompareTag(string t) { return m_tag == t; }
-		public bool isStatic;
 
 		public void SetActive(bool value)
 		{
@@ -165,11 +160,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			foreach (var c in m_components) if (!c.m_destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
 		public T[] GetComponents<T>()
 		{
 			var list = new List<T>();
@@ -199,10 +189,6 @@ namespace UnityEngine
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var t in m_transform.GetComponentsInChildren<Transform>(false)) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static GameObject Find(string name)
@@ -237,10 +223,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return World.objects.FindAll(go => go.m_tag == tag && go.activeInHierarchy).ToArray();
-		}
 	}
 
 	public class Component : Object
@@ -250,7 +232,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_gameObject == null ? null : m_gameObject.m_transform; } }
 		public override string name { get { return m_gameObject == null ? base.name : m_gameObject.name; } set { if (m_gameObject != null) m_gameObject.name = value; } }
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
 		internal override bool IsDestroyed() { return m_destroyed || (m_gameObject != null && m_gameObject.m_destroyed); }
 
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
@@ -260,7 +241,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component

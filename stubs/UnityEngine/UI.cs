@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 	{
 		internal List<Delegate> m_calls = new List<Delegate>();
 		public void RemoveAllListeners() { m_calls.Clear(); }
-		public int GetPersistentEventCount() { return 0; }
 		protected void AddCall(Delegate d) { if (d != null) m_calls.Add(d); }
 		protected void RemoveCall(Delegate d) { m_calls.Remove(d); }
 		protected void InvokeAll(object[] args)
@@ -71,19 +70,10 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left, Right, Middle }
 		public Vector2 position;
 		public Vector2 delta;
-		public Vector2 pressPosition;
-		public InputButton button;
-		public int pointerId;
-		public int clickCount = 1;
 		public bool dragging;
-		public GameObject pointerPress;
-		public GameObject pointerDrag;
-		public GameObject pointerEnter;
 		public Camera pressEventCamera;
-		public Camera enterEventCamera;
 		public PointerEventData(EventSystem eventSystem) { }
 	}
 
@@ -106,10 +96,6 @@ namespace UnityEngine.EventSystems
 
 	public interface IEventSystemHandler { }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -138,10 +124,6 @@ namespace UnityEngine
 			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local);
 			return rect.rect.Contains(local);
 		}
-		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-		{
-			return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
-		}
 	}
 }
 
@@ -157,32 +139,20 @@ namespace UnityEngine.UI
 		public Material material;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public virtual void SetNativeSize() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color = new Color(color.r, color.g, color.b, alpha); }
 	}
 
-	public class MaskableGraphic : Graphic { public bool maskable = true; }
-
-	public class Image : MaskableGraphic
+	public class Image : Graphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		public Sprite sprite;
-		public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
-		public Type type;
-		public FillMethod fillMethod;
-		public int fillOrigin;
-		public bool fillClockwise = true;
-		public bool preserveAspect;
 		float m_fillAmount = 1f;
 		public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
-		public Texture mainTexture { get { return sprite == null ? null : sprite.texture; } }
 		public override void SetNativeSize()
 		{
 			if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
 		}
 	}
 
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
 		public Texture texture;
 		public Rect uvRect = new Rect(0, 0, 1, 1);
@@ -192,20 +162,14 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		public string text = "";
-		public int fontSize = 14;
-		public TextAnchor alignment;
 	}
 
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable = true;
-		public Graphic targetGraphic;
-		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -215,14 +179,10 @@ namespace UnityEngine.UI
 		public void OnPointerClick(PointerEventData eventData) { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
 	}
 
-	public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
-
 	public class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
-		public ToggleGroup group;
-		public Graphic graphic;
 		bool m_isOn;
 		public bool isOn
 		{
@@ -231,27 +191,19 @@ namespace UnityEngine.UI
 			{
 				if (m_isOn == value) return;
 				m_isOn = value;
-				if (group != null && value)
-					foreach (var t in group.transform.GetComponentsInChildren<Toggle>(true))
-						if (t != this && t.group == group) t.isOn = false;
 				onValueChanged.Invoke(value);
 			}
 		}
 		public void OnPointerClick(PointerEventData eventData)
 		{
 			if (!interactable || !isActiveAndEnabled) return;
-			if (isOn && group != null && !group.allowSwitchOff) return;
 			isOn = !isOn;
 		}
 	}
 
 	public class ScrollRect : UIBehaviour
 	{
-		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public RectTransform content;
-		public RectTransform viewport;
-		public bool horizontal = true, vertical = true;
-		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		Vector2 m_normalized;
 		public Vector2 normalizedPosition
 		{
@@ -259,18 +211,15 @@ namespace UnityEngine.UI
 			set
 			{
 				m_normalized = value;
-				var view = viewport != null ? viewport : (RectTransform)transform;
+				var view = (RectTransform)transform;
 				if (content != null)
 				{
 					Vector2 free = content.sizeDelta - view.sizeDelta;
 					content.anchoredPosition = new Vector2(free.x > 0 ? -free.x * (value.x - 0.5f) : 0, free.y > 0 ? -free.y * (value.y - 0.5f) : 0);
 				}
-				onValueChanged.Invoke(value);
 			}
 		}
 		public float horizontalNormalizedPosition { get { return m_normalized.x; } set { normalizedPosition = new Vector2(value, m_normalized.y); } }
 		public float verticalNormalizedPosition { get { return m_normalized.y; } set { normalizedPosition = new Vector2(m_normalized.x, value); } }
 	}
-
-	public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
 }

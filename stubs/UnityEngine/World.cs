@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	static class World
 	{
-		internal class Invocation { public MonoBehaviour owner; public string method; public float time; public float repeat; }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float time; }
 
 		internal static List<GameObject> objects = new List<GameObject>();
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -161,7 +161,7 @@ namespace UnityEngine
 		// runs the coroutine until its next yield, then records what it waits for
 		internal static void Resume(Coroutine c)
 		{
-			c.m_waitFor = null; c.m_waitOp = null; c.m_resumeTime = -1; c.m_resumeRealtime = -1; c.m_endOfFrame = false;
+			c.m_waitFor = null; c.m_waitOp = null; c.m_resumeTime = -1; c.m_endOfFrame = false;
 			while (!c.m_done)
 			{
 				if (c.m_owner.IsDestroyed()) { Stop(c); return; }
@@ -180,7 +180,6 @@ namespace UnityEngine
 				if (y is IEnumerator) { c.m_stack.Push((IEnumerator)y); continue; }
 				c.m_resumeFrame = Time.frameCount + 1;
 				if (y is WaitForSeconds) c.m_resumeTime = Time.time + ((WaitForSeconds)y).m_seconds;
-				else if (y is WaitForSecondsRealtime) c.m_resumeRealtime = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)y).m_seconds;
 				else if (y is Coroutine) c.m_waitFor = (Coroutine)y;
 				else if (y is AsyncOperation) c.m_waitOp = (AsyncOperation)y;
 				else if (y is WaitForEndOfFrame) { c.m_endOfFrame = true; c.m_resumeFrame = Time.frameCount; }
@@ -192,7 +191,6 @@ namespace UnityEngine
 		{
 			if (c.m_done || c.m_endOfFrame != endOfFrame || Time.frameCount < c.m_resumeFrame) return false;
 			if (c.m_resumeTime >= 0 && Time.time < c.m_resumeTime) return false;
-			if (c.m_resumeRealtime >= 0 && Time.realtimeSinceStartup < c.m_resumeRealtime) return false;
 			if (c.m_waitFor != null && !c.m_waitFor.m_done) return false;
 			if (c.m_waitOp != null && !c.m_waitOp.isDone) return false;
 			return true;
@@ -218,7 +216,7 @@ namespace UnityEngine
 				foreach (var inv in invokes.ToArray())
 				{
 					if (inv.time > Time.time || !invokes.Contains(inv)) continue;
-					if (inv.repeat > 0) inv.time += inv.repeat; else invokes.Remove(inv);
+					invokes.Remove(inv);
 					if (inv.owner.IsDestroyed() || !inv.owner.gameObject.activeInHierarchy) continue;
 					MethodInfo m = FindMethod(inv.owner.GetType(), inv.method);
 					if (m != null) Call(inv.owner, m, null);
