@@ -315,6 +315,13 @@ namespace DG.Tweening
 			return DOTween.Add(new Tweener(target, duration, capture, set));
 		}
 
+		// one float, read when the tween starts and eased towards endValue
+		static Tweener To(object target, float duration, float endValue, Func<float> get, Action<float> set)
+		{
+			float from = 0f;
+			return To(target, duration, () => from = get(), f => set(from + (endValue - from) * f));
+		}
+
 		// the game only calls it with complete false: the tweens stop where they are
 		public static int DOKill(this Component target, bool complete = false) { return DOTween.KillTarget(target); }
 
@@ -343,24 +350,12 @@ namespace DG.Tweening
 
 		public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.localPosition.x, f =>
-			{
-				Vector3 p = target.localPosition;
-				p.x = from + (endValue - from) * f;
-				target.localPosition = p;
-			});
+			return To(target, duration, endValue, () => target.localPosition.x, x => target.localPosition = new Vector3(x, target.localPosition.y, target.localPosition.z));
 		}
 
 		public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.localPosition.y, f =>
-			{
-				Vector3 p = target.localPosition;
-				p.y = from + (endValue - from) * f;
-				target.localPosition = p;
-			});
+			return To(target, duration, endValue, () => target.localPosition.y, y => target.localPosition = new Vector3(target.localPosition.x, y, target.localPosition.z));
 		}
 
 		// Fast: each axis turns the short way round
@@ -412,24 +407,12 @@ namespace DG.Tweening
 
 		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.anchoredPosition.x, f =>
-			{
-				Vector2 p = target.anchoredPosition;
-				p.x = from + (endValue - from) * f;
-				target.anchoredPosition = p;
-			});
+			return To(target, duration, endValue, () => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y));
 		}
 
 		public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.anchoredPosition.y, f =>
-			{
-				Vector2 p = target.anchoredPosition;
-				p.y = from + (endValue - from) * f;
-				target.anchoredPosition = p;
-			});
+			return To(target, duration, endValue, () => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y));
 		}
 
 		// numJumps arcs of height jumpPower while moving to endValue
@@ -449,24 +432,12 @@ namespace DG.Tweening
 
 		public static Tweener DOFade(this Graphic target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.color.a, f =>
-			{
-				Color c = target.color;
-				c.a = from + (endValue - from) * f;
-				target.color = c;
-			});
+			return To(target, duration, endValue, () => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a));
 		}
 
 		public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.color.a, f =>
-			{
-				Color c = target.color;
-				c.a = from + (endValue - from) * f;
-				target.color = c;
-			});
+			return To(target, duration, endValue, () => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a));
 		}
 
 		public static Tweener DOColor(this Graphic target, Color endValue, float duration)
@@ -477,20 +448,17 @@ namespace DG.Tweening
 
 		public static Tweener DOFillAmount(this Image target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.fillAmount, f => target.fillAmount = from + (endValue - from) * f);
+			return To(target, duration, endValue, () => target.fillAmount, v => target.fillAmount = v);
 		}
 
 		public static Tweener DOHorizontalNormalizedPos(this ScrollRect target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.horizontalNormalizedPosition, f => target.horizontalNormalizedPosition = from + (endValue - from) * f);
+			return To(target, duration, endValue, () => target.horizontalNormalizedPosition, v => target.horizontalNormalizedPosition = v);
 		}
 
 		public static Tweener DOVerticalNormalizedPos(this ScrollRect target, float endValue, float duration)
 		{
-			float from = 0f;
-			return To(target, duration, () => from = target.verticalNormalizedPosition, f => target.verticalNormalizedPosition = from + (endValue - from) * f);
+			return To(target, duration, endValue, () => target.verticalNormalizedPosition, v => target.verticalNormalizedPosition = v);
 		}
 	}
 }
