@@ -43,6 +43,7 @@ public class MakeupTests : GameTest
 
 	void Open()
 	{
+		UnityHost.RegisterResource("kit", Spr());
 		RegisterPrefabs().adUnlockSprite = Spr();
 		RegisterPopup();
 
@@ -58,6 +59,10 @@ public class MakeupTests : GameTest
 		m_page = mgr.AddComponent<MakeupPageManager>();
 		m_page.quanpingsmallParticle = Particles("quanpingsmall", mgr.transform);
 		m_shine = m_page.quanpingsmallParticle.GetComponentInChildren<ParticleSystem>(true);
+		var kit = Make("kit", mgr.transform).AddComponent<WFrame.PreloadKit>(); // a sprite from Resources
+		kit.gameObject.AddComponent<SpriteRenderer>();
+		kit.assetInfo = new BasePageManager.Asset { path = "kit", type = BasePageManager.AssetType.Sprite, folder = BasePageManager.AssetPath.Resources };
+		m_page.preLoadObjects = new[] { kit };
 
 		// the face, in the world
 		var viewGo = Inactive("MakeupView");
@@ -458,11 +463,12 @@ public class MakeupTests : GameTest
 		Assert.Same(face, GameDataManager.Instance.Makeup);
 		Assert.Equal(Img + "eyes/1.png", face.transform.Find("eyes").GetComponent<SpriteRenderer>().sprite.name);
 
-		// coming back to makeup starts a fresh face
+		// coming back to makeup starts a fresh face, and the Resources sprite outlived the first visit
 		Loading.Create("MakeupPage");
 		UnityHost.Run(0.5f);
 		Assert.False(face);
 		Assert.Null(GameDataManager.Instance.Makeup);
+		Assert.True(Find<WFrame.PreloadKit>().GetComponent<SpriteRenderer>().sprite);
 	}
 
 	// ---- rules ----

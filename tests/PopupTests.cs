@@ -372,6 +372,9 @@ public class PopupTests : GameTest
 		p.whyType = Make("why", p.container, true);
 		p.notNowType = Make("notNow", p.container, true);
 		p.notNowType.SetActive(false);
+		var kit = Ui<RawImage>("bg", p.container).gameObject.AddComponent<PreloadKit>();
+		kit.assetInfo = A(Bg, BasePageManager.AssetType.Texture2D);
+		p.preLoadObjects = new[] { kit };
 		PlayerPrefs.SetInt("lv_complete_count", 3);
 
 		var rate = BasePopUp.Show<RateUsPopUp>("RateUsPopUp", null);
@@ -382,6 +385,7 @@ public class PopupTests : GameTest
 		UnityHost.Run(2.5f);
 		Assert.False(rate);
 		Assert.Equal((false, true), (other.whyType.activeSelf, other.notNowType.activeSelf));
+		Assert.True(other.container.Find("bg").GetComponent<RawImage>().texture); // its own, not the closed one's
 
 		other.OnClickRateUs();
 		Assert.Equal(1, PlayerPrefs.GetInt("rate_us"));

@@ -136,9 +136,10 @@ public class RaceTests : GameTest
 		Assert.Equal(4, page.m_score);
 		var hold = WaitFor<PressButtonController>();
 		hold.onPress();
-		UnityHost.Run(3.1f);
+		UnityHost.Run(2.3f);
+		EndClips(); // its clips end before its five bars: the button goes, the race goes on
+		UnityHost.Run(0.8f);
 		Assert.Equal(29, page.m_score);
-		EndClips();
 		Assert.Equal("perfect", Tap(0.8f));
 		Assert.Equal(34, page.m_score);
 		Race(0.8f, 3.1f);

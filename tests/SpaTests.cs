@@ -42,8 +42,9 @@ public class SpaTests : GameTest
 				view.ances[i] = a;
 			}
 			eyes = MakeSprite("eyes", r, new Vector3(0, 1), true).transform;
-			view.leftEyeMask = MakeSprite("left", r, new Vector3(-1, 2), true).gameObject;
-			view.rightEyeMask = MakeSprite("right", r, new Vector3(1, 2), true).gameObject;
+			eyes.GetComponent<BoxCollider2D>().size = new Vector2(3, 1.2f); // under the mask's halves, made first
+			view.leftEyeMask = MakeSprite("left", r, new Vector3(-1, 1.5f, -0.5f), true).gameObject;
+			view.rightEyeMask = MakeSprite("right", r, new Vector3(1, 1.5f, -0.5f), true).gameObject;
 			view.leftEyeMask.SetActive(false);
 			view.rightEyeMask.SetActive(false);
 			view.redEyeLeft = MakeSprite("redL", r, new Vector3(-1, 2));

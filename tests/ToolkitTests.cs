@@ -73,6 +73,7 @@ public class ToolkitTests : GameTest
 		var s = new SpriteTool();
 		Clip("Spa/scrub_loop");
 		var root = Inactive("Scene");
+		Box("skin", root.transform, 2, 0, 4, 4).transform.position = new Vector3(2, 0, 0.5f); // under the target, made first
 		s.face = Box("face", root.transform, 2, 0, 1, 1);
 		var go = Make("brush", root.transform);
 		go.transform.position = new Vector3(-2, 0, 0);

@@ -50,7 +50,7 @@ namespace DG.Tweening
 			if (m_active && m_elapsed >= fullDuration)
 			{
 				m_complete = true;
-				if (m_onComplete != null) m_onComplete();
+				if (m_onComplete != null) Call(m_onComplete);
 				this.Kill();
 			}
 		}
@@ -74,6 +74,13 @@ namespace DG.Tweening
 			for (int c = from; c > to && m_active; c--) ApplyCycle(c, 0f);
 			ApplyCycle(to, e - to * m_duration);
 			m_elapsed = e;
+		}
+
+		// safe mode: a callback's exception is logged and the tween goes on
+		internal static void Call(TweenCallback callback)
+		{
+			try { callback(); }
+			catch (Exception e) { World.LogException(e); }
 		}
 
 		int Cycle(float e)
@@ -193,7 +200,7 @@ namespace DG.Tweening
 				{
 					Item it = m_items[i];
 					if (it.tween != null) Move(it, time);
-					else if ((it.at > p0 || fresh) && it.at <= time) it.callback();
+					else if ((it.at > p0 || fresh) && it.at <= time) Call(it.callback);
 				}
 			}
 			else
@@ -202,7 +209,7 @@ namespace DG.Tweening
 				{
 					Item it = m_items[i];
 					if (it.tween != null) Move(it, time);
-					else if (it.at >= time && it.at < p0) it.callback();
+					else if (it.at >= time && it.at < p0) Call(it.callback);
 				}
 			}
 		}

@@ -256,7 +256,8 @@ namespace UnityEngine
 					if (col != null && !col.m_destroyed && col.enabled && col.Contains(point)) hits.Add(col);
 				}
 			}
-			return hits.ToArray();
+			// nearest the camera first (increasing z), as Unity orders them
+			return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(hits, c => c.transform.position.z));
 		}
 		public static Collider2D OverlapPoint(Vector2 point, int layerMask = -1)
 		{
@@ -407,8 +408,11 @@ namespace UnityEngine
 			{
 				var tex = Texture2D.FromFile(Path.Combine(UnityHost.resourcesPath, path + ext));
 				if (tex == null) continue;
-				if (type == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-				return tex;
+				tex.m_asset = true;
+				if (type != typeof(Sprite)) return tex;
+				Object sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+				sprite.m_asset = true;
+				return sprite;
 			}
 			return null;
 		}

@@ -40,6 +40,8 @@ namespace UnityEngine
 			resources[path] = asset;
 			GameObject go = asset as GameObject ?? (asset is Component ? ((Component)asset).gameObject : null);
 			if (go != null) go.transform.root.gameObject.m_asset = true;
+			else asset.m_asset = true;
+			if (asset is Sprite && ((Sprite)asset).texture != null) ((Sprite)asset).texture.m_asset = true;
 		}
 		public static void RegisterJava(string className, Func<AndroidJavaObject, string, object[], object> handler) { java[className] = handler; }
 		public static void SetPlatform(RuntimePlatform p) { Application.platform = p; }

@@ -13,6 +13,7 @@ namespace UnityEngine
 	{
 		static int s_nextId = 1;
 		internal bool m_destroyed;
+		internal bool m_asset;   // loaded from Resources: not destroyed but on request
 		internal int m_id = s_nextId++;
 		string m_name = "";
 		public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
@@ -32,7 +33,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return m_id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
-		protected internal virtual Object CloneAsset() { var o = (Object)MemberwiseClone(); o.m_id = s_nextId++; return o; }
+		protected internal virtual Object CloneAsset() { var o = (Object)MemberwiseClone(); o.m_id = s_nextId++; o.m_asset = false; return o; }
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
@@ -59,7 +60,13 @@ namespace UnityEngine
 			World.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 		}
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { World.DestroyNow(obj); }
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+		{
+			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
+			if (!allowDestroyingAssets && !ReferenceEquals(obj, null) && (go != null ? go.transform.root.gameObject.m_asset : obj.m_asset))
+				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+			else World.DestroyNow(obj);
+		}
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
@@ -90,7 +97,6 @@ namespace UnityEngine
 		internal bool m_activeSelf = true;
 		internal bool m_activeNotified;
 		internal bool m_dontDestroy;
-		internal bool m_asset;
 		string m_tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
@@ -267,9 +273,18 @@ namespace UnityEngine
 	{
 		internal static bool IsSerializedField(FieldInfo f)
 		{
-			if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized) return false;
-			if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+			if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || !IsSerializedType(f.FieldType)) return false;
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+		}
+
+		// the types Unity serializes (a Dictionary, a delegate or an interface is not): values, strings, objects,
+		// UnityEvents, [Serializable] classes, and arrays and lists of them
+		static bool IsSerializedType(Type t)
+		{
+			if (t.IsArray) t = t.GetElementType();
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+			return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+				|| typeof(Events.UnityEventBase).IsAssignableFrom(t) || IsSerializableClass(t);
 		}
 
 		internal static IEnumerable<FieldInfo> Fields(Type t, Type stop)

@@ -57,15 +57,14 @@ namespace UnityEngine
 			return null;
 		}
 
+		// a script's exception is logged as an error and the frame goes on, as in Unity
 		internal static object Call(object target, MethodInfo m, object[] args)
 		{
 			try { return m.Invoke(target, args); }
-			catch (TargetInvocationException e)
-			{
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-				return null;
-			}
+			catch (TargetInvocationException e) { LogException(e.InnerException); return null; }
 		}
+
+		internal static void LogException(Exception e) { Debug.LogError(e.GetType().Name + ": " + e.Message); }
 
 		internal static void CallLifecycle(Behaviour b, string name)
 		{
@@ -168,7 +167,7 @@ namespace UnityEngine
 				IEnumerator top = c.m_stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
-				catch { Stop(c); throw; }
+				catch (Exception e) { Stop(c); LogException(e); return; }
 				if (c.m_done) return;
 				if (!more)
 				{
