@@ -78,6 +78,7 @@ public class HairTests : GameTest
 			conditioner = Tool(view.hand_hufasu, view.onHoverHufasu, areas.Select(a => a.GetComponent<Collider2D>()).ToArray());
 			conditioner.onEndEvent.AddListener(view.hand_hufasu_tool_end);
 			dryer = Tool("dryer", r, view.onHoverHairDryer, view.dirty.GetComponent<Collider2D>());
+			dryer.gameObject.AddComponent<UITouchScale>();
 			var combGo = Make("comb", r, true);
 			view.messyHairComb = Make("combImage", combGo.transform, true).AddComponent<Image>();
 			view.messyHairComb.color = Color.gray;
@@ -236,6 +237,13 @@ public class HairTests : GameTest
 
 		Tap("item_2");
 		Assert.False(view.hair_hou.gameObject.activeSelf);
+		var touch = dryer.GetComponent<UITouchScale>();
+		touch.OnPointerDown(null);
+		UnityHost.Run(0.2f);
+		Assert.Equal(1.1f, dryer.transform.localScale.x, 3);
+		touch.OnPointerUp(null);
+		UnityHost.Run(0.2f);
+		Assert.Equal(1f, dryer.transform.localScale.x, 3);
 
 		Tap("item_3");
 		Assert.True(view.hair_hou.gameObject.activeSelf);
@@ -249,6 +257,9 @@ public class HairTests : GameTest
 		Assert.True(menu.NextBtn.gameObject.activeSelf);
 		Assert.False(shampoo.drager.enabled);
 		Assert.False(comb.drager.enabled);
+		touch.OnPointerDown(null); // a locked tool gives no press feedback
+		UnityHost.Run(0.2f);
+		Assert.Equal(1f, dryer.transform.localScale.x, 3);
 
 		view.onHairWashClick();
 		UnityHost.Run(0.6f);

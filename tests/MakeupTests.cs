@@ -509,6 +509,13 @@ public class MakeupTests : GameTest
 		var pop = ShowPopup();
 		var gem = pop.icons[3].GetChild(0).gameObject;
 		for (int i = 0; i < 20; i++) pop.AddDiamod(gem);
+		var top = pop._leftStickerContainer.GetChild(19);
+		var under = pop._leftStickerContainer.GetChild(0);
+		var at = under.position = top.position; // stacked: a press moves the one made last only
+		Mouse(at, true);
+		Mouse(at, false);
+		Assert.Equal(at, under.position);
+		Assert.NotEqual(at, top.position);
 
 		pop.onChangeStyle();
 		pop.showSidebar((RectTransform)pop.container.Find("zones/3"));

@@ -410,7 +410,7 @@ public class PopupTests : GameTest
 	[Fact]
 	public void TalkBubblesShowOnTheirSideWithVoiceAndNextButtonAndNextHidesThemThenMovesOn()
 	{
-		Clip("Talk/1", 20);
+		Clip("Talk/1", 2);
 		Clip("Talk/2", 20);
 		var talk = Talk();
 		talk.ShowLeft("Let's skate!", "Talk/1");
@@ -435,7 +435,7 @@ public class PopupTests : GameTest
 		UnityHost.Run(0.6f);
 		Assert.Equal((false, 0f, 0), (talk.leftTxt.gameObject.activeSelf, talk.rightBg.localScale.x, next));
 		UnityHost.Run(0.5f);
-		Assert.Equal((1, true, false), (next, tapArea.activeSelf, Playing("Talk/2")));
+		Assert.Equal((1, true, false, false), (next, tapArea.activeSelf, Playing("Talk/2"), Playing("Talk/1"))); // each voice once
 	}
 
 	[Fact]

@@ -337,8 +337,8 @@ public class StoreTests : StoreWorld
 	public void PauseBlocksThePageUntilTheInterstitialIsRemovedUnlessAdsAreBought()
 	{
 		Android();
-		var page = OpenMap();
-		page.gameObject.SendMessage("OnApplicationPause", true);
+		OpenMap();
+		UnityHost.Pause(true);
 		Assert.True(Find<BlockLayer>().isAdBlock);
 
 		Sdk("onAdsShow", "0");
@@ -348,8 +348,14 @@ public class StoreTests : StoreWorld
 		UnityHost.Run(1f);
 		Assert.Null(Find<BlockLayer>());
 
+		UnityHost.SetPlatform(RuntimePlatform.WindowsPlayer); // off a device no ad removes it: resuming does
+		UnityHost.Pause(true);
+		UnityHost.Pause(false);
+		UnityHost.Run(1f);
+		Assert.Null(Find<BlockLayer>());
+
 		PluginManager.Instance.IsAdRemovedByIAP = true;
-		page.gameObject.SendMessage("OnApplicationPause", true);
+		UnityHost.Pause(true);
 		Assert.Null(Find<BlockLayer>());
 	}
 

@@ -94,7 +94,7 @@ public class AudioManager : MonoBehaviour
         PlayOneShot(clip, volume);
     }
 
-    public string PlayMusic(string path, float volume = 1f, bool loop = true, bool autoDestory = true)
+    public string PlayMusic(string path, float volume = 1f, bool loop = false, bool autoDestory = true)
     {
         AudioClip clip = LoadClip(path);
         if (clip == null)

@@ -4,6 +4,7 @@ public static class FileUtil
 {
     public static string streamingAssetPath
     {
-        get { return "file://" + Application.streamingAssetsPath + "/"; }
+        // on Android streamingAssetsPath already is a URL (jar:file://...!/assets)
+        get { return (Application.platform == RuntimePlatform.Android ? "" : "file://") + Application.streamingAssetsPath + "/"; }
     }
 }

@@ -57,13 +57,19 @@ public class SpriteDrag : MonoBehaviour
             if (dragCheckUGUI && EventSystem.current != null && EventSystem.current.IsPointerOverGameObject())
                 return;
 
+            // the press reaches the topmost SpriteDrag only: the nearest, and of equal z the one made last
+            SpriteDrag top = null;
             foreach (var col in Physics2D.OverlapPointAll(MouseWorld()))
             {
-                if (col.gameObject == gameObject)
+                var drag = col.GetComponent<SpriteDrag>();
+                if (drag != null && drag.enabled && (top == null || col.transform.position.z <= top.transform.position.z))
                 {
-                    BeginDrag();
-                    break;
+                    top = drag;
                 }
+            }
+            if (top == this)
+            {
+                BeginDrag();
             }
         }
 

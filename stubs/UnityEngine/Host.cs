@@ -48,6 +48,17 @@ namespace UnityEngine
 		public static void SetMouse(Vector3 screenPos, bool pressed) { mouse = screenPos; mousePressed = pressed; }
 		public static void SetScreen(int w, int h) { Screen.width = w; Screen.height = h; }
 
+		// the player sent to the background or back: OnApplicationPause to every active script
+		public static void Pause(bool paused)
+		{
+			foreach (var b in World.behaviours.ToArray())
+			{
+				if (!b.m_awoken || b.IsDestroyed() || !b.gameObject.activeInHierarchy) continue;
+				var m = World.FindMessage(b.GetType(), "OnApplicationPause", paused);
+				if (m != null) World.Call(b, m, m.GetParameters().Length == 0 ? null : new object[] { paused });
+			}
+		}
+
 		public static void Step(float dt = 1f / 60f)
 		{
 			Time.Advance(dt);

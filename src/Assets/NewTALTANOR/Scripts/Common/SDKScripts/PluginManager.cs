@@ -118,6 +118,13 @@ public class PluginManager : MonoBehaviour
         return false;
     }
 
+    void OnApplicationPause(bool pause)
+    {
+        // off a device no ad shows on resume: its removal is reported, as the SDK's would be
+        if (!pause && !IsDevice)
+            StartCoroutine(AdNotShown(AdType.AdTypeInterstitialAds));
+    }
+
     private IEnumerator AdNotShown(AdType adType)
     {
         yield return null;
