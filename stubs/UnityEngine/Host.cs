@@ -38,7 +38,7 @@ namespace UnityEngine
 		public static void RegisterResource(string path, Object asset)
 		{
 			resources[path] = asset;
-			GameObject go = asset as GameObject ?? (asset is Component ? ((Component)asset).gameObject : null);
+			GameObject go = Object.GameObjectOf(asset);
 			if (go != null) go.transform.root.gameObject.m_asset = true;
 			else asset.m_asset = true;
 			if (asset is Sprite && ((Sprite)asset).texture != null) ((Sprite)asset).texture.m_asset = true;
@@ -51,12 +51,7 @@ namespace UnityEngine
 		// the player sent to the background or back: OnApplicationPause to every active script
 		public static void Pause(bool paused)
 		{
-			foreach (var b in World.behaviours.ToArray())
-			{
-				if (!b.m_awoken || b.IsDestroyed() || !b.gameObject.activeInHierarchy) continue;
-				var m = World.FindMessage(b.GetType(), "OnApplicationPause", paused);
-				if (m != null) World.Call(b, m, m.GetParameters().Length == 0 ? null : new object[] { paused });
-			}
+			foreach (var go in World.objects.ToArray()) go.SendMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static void Step(float dt = 1f / 60f)

@@ -62,16 +62,17 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
 		{
-			GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);
+			GameObject go = GameObjectOf(obj);
 			if (!allowDestroyingAssets && !ReferenceEquals(obj, null) && (go != null ? go.transform.root.gameObject.m_asset : obj.m_asset))
 				Debug.LogError("Destroying assets is not permitted to avoid data loss.");
 			else World.DestroyNow(obj);
 		}
 		public static void DontDestroyOnLoad(Object target)
 		{
-			GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
+			GameObject go = GameObjectOf(target);
 			if (go != null) go.transform.root.gameObject.m_dontDestroy = true;
 		}
+		internal static GameObject GameObjectOf(Object o) { return o as GameObject ?? (o is Component ? ((Component)o).gameObject : null); }
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			foreach (var c in FindObjectsOfType<T>()) return c;
@@ -325,7 +326,7 @@ namespace UnityEngine
 		internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
+			GameObject srcGo = Object.GameObjectOf(original);
 			if (srcGo == null) return original.CloneAsset();
 
 			var map = new Dictionary<Object, Object>();
