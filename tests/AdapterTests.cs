@@ -17,6 +17,9 @@ public class AdapterTests : GameTest
 		analytics.SendEvent("level", new Dictionary<string, string> { { "lv", "1" } });
 		Assert.True(analytics.GetDebugMode());
 		ModuleManager.Instance.EnterModule("MapPage");
+		UnityHost.SetPlatform(RuntimePlatform.IPhonePlayer); // no Java on iOS either
+		Assert.False(ads.ShowAd((int)AdType.AdTypeInterstitialAds));
+		analytics.SendScreenEvent("MapPage");
 	}
 
 	[Fact]

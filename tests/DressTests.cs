@@ -304,7 +304,7 @@ public class DressTests : GameTest
 		Assert.Equal(D + "shoes/xie-hou/xie-hou-1.png", Shown(p, "xie-hou"));
 		Assert.Equal(D + "socks/r-leg1/r-leg1-1.png", Shown(p, "r-leg1"));
 		Assert.Equal(D + "dot.png", Worn(p, 0));
-		Assert.Null(Worn(p, 1));
+		Assert.Equal(D + "dot.png", Worn(p, 1));
 		Assert.Null(Shown(p, "hair-1"));
 		Assert.Null(Shown(p, "hair-0"));
 	}

@@ -161,7 +161,7 @@ public class HairTests : GameTest
 		Drag(conditioner, areas[0].transform.position, 7);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0.1f, areas[0].color.a, 3);
-		Assert.Equal(0.5f, view.hufasu.GetComponent<SpriteRenderer>().color.a, 3);
+		Assert.Equal(0.98f, view.hufasu.GetComponent<SpriteRenderer>().color.a, 3);
 		Drag(conditioner, areas[3].transform.position, 14);
 		UnityHost.Run(0.2f);
 		Assert.Equal(0.2f, areas[3].color.a, 3);

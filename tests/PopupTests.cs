@@ -62,7 +62,7 @@ public class PopupTests : GameTest
 		prefab.animDisables = new Graphic[] { Ui<Image>("close", prefab.container) };
 		var kit = Ui<RawImage>("bg", prefab.container).gameObject.AddComponent<PreloadKit>();
 		kit.assetInfo = A(Bg, BasePageManager.AssetType.Texture2D);
-		prefab.preLoadObjects = new[] { kit };
+		prefab.preLoadObjects = new[] { kit, null };
 
 		var popup = BasePopUp.Show<Probe>("Probe");
 		var events = new List<string>();
@@ -144,7 +144,7 @@ public class PopupTests : GameTest
 				.Select(go => go.AddComponent<PreloadKit>()).ToArray();
 			kits[0].assetInfo = A(SBg, BasePageManager.AssetType.Sprite);
 			kits[1].assetInfo = A(Bg, BasePageManager.AssetType.Texture2D);
-			kits[2].assetInfo = A("Icons/star", BasePageManager.AssetType.Sprite, true);
+			kits[2].assetInfo = A("Icons/star", BasePageManager.AssetType.Sprite, true, true);
 			page.preLoadObjects = kits;
 			root.SetActive(true);
 		});
@@ -153,7 +153,7 @@ public class PopupTests : GameTest
 		UnityHost.Run(0.1f);
 		Assert.Equal(0, page.inits);
 		UnityHost.Run(0.3f);
-		Assert.Equal(1, page.inits);
+		Assert.Equal((1, true), (page.inits, page.preLoaded));
 		Assert.Null(Loading.current);
 		Assert.Same(a, BasePageManager.cachedSprite["Sheets/stars/a"]);
 		Assert.Same(sheet, BasePageManager.cachedTexture2D["Sheets/stars"]);
@@ -164,6 +164,10 @@ public class PopupTests : GameTest
 		Assert.Same(BasePageManager.loadedSprite[SBg], page.GetComponentInChildren<SpriteRenderer>().sprite);
 		Assert.Same(star, page.GetComponentInChildren<Image>().sprite);
 		Assert.Contains(UnityHost.log, l => l.Contains("Not Found") && l.EndsWith("Assets/Preload/none.png"));
+		page.missionHeart = Enumerable.Range(0, 10).Select(i => UI("heart" + i, page.transform)).ToArray();
+		page.missionParticle = Particles("mission", page.transform);
+		page.STEP_8 = true;
+		Assert.Equal(1, page.getLevelCount());
 	}
 
 	[Fact]

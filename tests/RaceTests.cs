@@ -215,7 +215,7 @@ public class RaceTests : GameTest
 	public void RaceRankFollowsTheShareOfTheTotalScore()
 	{
 		StartRace();
-		Race(0.8f, 2f); // perfect taps, holds let go after three bars: 25 of 35 a round, second place
+		Race(0.8f, 2.5f); // perfect taps, holds let go after four bars: 30 of 35 a round, second place
 		Assert.Equal(0.8f, Bar(EndRace(), 2), 2);
 	}
 
@@ -243,7 +243,9 @@ public class RaceTests : GameTest
 		GameDataManager.Instance.isInHair = GameDataManager.Instance.isInMakeup = GameDataManager.Instance.isInPractice = true;
 		StartRace();
 		Race(-1f, 0f);
-		var rank = EndRace();
+		var rank = EndRace(5.5f);
+		Assert.InRange(int.Parse(rank.score_txt.text), 20, 140); // counting up
+		UnityHost.Run(3.5f);
 		Assert.Equal(0.7f, Bar(rank, 0), 2);
 		Assert.Equal(0.5f, Bar(rank, 1), 2);
 		Assert.Equal(0.4f, Bar(rank, 2), 2);
@@ -338,11 +340,11 @@ public class RaceTests : GameTest
 		}
 	}
 
-	static RankPopup EndRace()
+	static RankPopup EndRace(float wait = 9f)
 	{
 		UnityHost.Run(3.5f);
 		EndClips();
-		UnityHost.Run(9f);
+		UnityHost.Run(wait);
 		return Find<RankPopup>();
 	}
 

@@ -83,7 +83,7 @@ public class ToolkitTests : GameTest
 		go.AddComponent<SpriteDrag>().backOnEnd = true;
 		s.tool = go.AddComponent<SpriteCollisionTriggerTool>();
 		s.tool.usedSprite = s.used = SpriteOf("brush_used");
-		s.tool.cols = new Collider2D[] { s.face };
+		s.tool.cols = new Collider2D[] { null, s.face };
 		s.tool.sendHoverOnce = true;
 		s.tool.draggingSoundPath = "Spa/scrub_loop";
 		s.tool.shadow = s.shadow = Make("shadow", root.transform);

@@ -268,7 +268,10 @@ public class BasePageManager : MonoBehaviour
                                 cachedSprite[asset.path + "/" + sprites[i].name] = sprites[i];
                             }
 
-                            cachedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                            if (sprites.Length > 0)
+                            {
+                                cachedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                            }
                         }
                     }
                     else
@@ -280,7 +283,10 @@ public class BasePageManager : MonoBehaviour
                             {
                                 loadedSprite[asset.path + "/" + sprites[i].name] = sprites[i];
                             }
-                            loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                            if (sprites.Length > 0)
+                            {
+                                loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                            }
                         }
                     }
                     break;
@@ -405,6 +411,7 @@ public class BasePageManager : MonoBehaviour
 
     protected virtual void PreLoadComplete()
     {
+		m_preLoaded = true;
 		if(bgMusic)
 		{
 			AudioManager.Instance.PlayBgMusic(bgMusic, true);
@@ -421,11 +428,13 @@ public class BasePageManager : MonoBehaviour
 
     void updateSource(PreloadKit item)
     {
+        var sprites = item.assetInfo.cache ? cachedSprite : loadedSprite;
+        var textures = item.assetInfo.cache ? cachedTexture2D : loadedTexture2D;
         if (item.assetInfo.type == AssetType.Sprite)
         {
-            if (loadedSprite.ContainsKey(item.assetInfo.path))
+            if (sprites.ContainsKey(item.assetInfo.path))
             {
-                item.loadSprite = loadedSprite[item.assetInfo.path];
+                item.loadSprite = sprites[item.assetInfo.path];
             }
             else
             {
@@ -434,9 +443,9 @@ public class BasePageManager : MonoBehaviour
         }
         else if (item.assetInfo.type == AssetType.Texture2D)
         {
-            if (loadedTexture2D.ContainsKey(item.assetInfo.path))
+            if (textures.ContainsKey(item.assetInfo.path))
             {
-                item.loadTexture = loadedTexture2D[item.assetInfo.path];
+                item.loadTexture = textures[item.assetInfo.path];
             }
             else
             {
@@ -447,6 +456,7 @@ public class BasePageManager : MonoBehaviour
 
     protected virtual void OnDestroy()
     {
+        PluginManager.Instance.OnAdsRemoveHandler -= adsRemoveHandler;
         DestroyLoaded();
     }
 

@@ -85,7 +85,10 @@ public class BaseView : MonoBehaviour
                         {
                             loadedSprite[asset.path + "/" + sprites[i].name] = sprites[i];
                         }
-                        loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                        if (sprites.Length > 0)
+                        {
+                            loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                        }
                     }
                     break;
                 default:

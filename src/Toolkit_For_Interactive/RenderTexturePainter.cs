@@ -82,12 +82,14 @@ public class RenderTexturePainter : MonoBehaviour
         }
         else if (image)
         {
-            image.sprite = Sprite.Create(m_canvas, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
+            if (image.sprite == null || image.sprite.texture != m_canvas)
+                image.sprite = Sprite.Create(m_canvas, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
         }
         else if (sr)
         {
             float ppu = sr.sprite != null ? sr.sprite.pixelsPerUnit : 100f;
-            sr.sprite = Sprite.Create(m_canvas, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), ppu);
+            if (sr.sprite == null || sr.sprite.texture != m_canvas)
+                sr.sprite = Sprite.Create(m_canvas, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), ppu);
         }
         else if (render)
         {

@@ -78,7 +78,8 @@ public class SpriteCollisionTriggerTool : MonoBehaviour
     {
         foreach (var col in cols)
         {
-            col.enabled = false;
+            if (col)
+                col.enabled = false;
         }
 
         m_drag = GetComponent<SpriteDrag>();

@@ -589,6 +589,18 @@ public abstract class GamePageManager : BasePageManager
         {
             levelCount++;
         }
+        if (STEP_8)
+        {
+            levelCount++;
+        }
+        if (STEP_9)
+        {
+            levelCount++;
+        }
+        if (STEP_10)
+        {
+            levelCount++;
+        }
         return levelCount;
     }
 

@@ -43,7 +43,7 @@ public class ProgressBar : MonoBehaviour
             }
 
 
-            probar.DOKill();
+            probar.GetComponent<Image>().DOKill();
 
             probar.GetComponent<Image>().DOFillAmount(value, 0.1f);
 

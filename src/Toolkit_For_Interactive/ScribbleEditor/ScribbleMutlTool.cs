@@ -43,6 +43,7 @@ public class ScribbleMutlTool : BaseTool
 
     bool m_isMouseMoved;
     Vector3 m_mousePressPos;
+    Coroutine m_fadeCoroutine;
 
     protected override void Start()
     {
@@ -160,8 +161,9 @@ public class ScribbleMutlTool : BaseTool
     {
         if (!keepStatus)
         {
-            StopCoroutine(FadeOutPaintCanvas());
-            StartCoroutine(FadeOutPaintCanvas());
+            if (m_fadeCoroutine != null)
+                StopCoroutine(m_fadeCoroutine);
+            m_fadeCoroutine = StartCoroutine(FadeOutPaintCanvas());
 
             m_SendComplete = false;
         }

@@ -43,6 +43,7 @@ public class ScribbleTool : BaseTool
 
     bool m_isMouseMoved;
     Vector3 m_mousePressPos;
+    Coroutine m_fadeCoroutine;
 
     protected override void Start()
     {
@@ -154,8 +155,9 @@ public class ScribbleTool : BaseTool
     {
         if (!keepStatus)
         {
-            StopCoroutine(FadeOutPaintCanvas());
-            StartCoroutine(FadeOutPaintCanvas());
+            if (m_fadeCoroutine != null)
+                StopCoroutine(m_fadeCoroutine);
+            m_fadeCoroutine = StartCoroutine(FadeOutPaintCanvas());
 
             m_SendComplete = false;
         }

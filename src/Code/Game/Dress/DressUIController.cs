@@ -47,6 +47,7 @@ public class DressUIController : MonoBehaviour
             var r = rt.GetChild(i);
             if ((i + 1) * 5 <= count)
             {
+                r.gameObject.SetActive(true);
                 row++;
                 for (int j = 0; j < 5; j++)
                 {

@@ -81,8 +81,9 @@ public class RankPopup : BasePopUp
         Sequence s= DOTween.Sequence();
         float delayt=delay/num;
         for(int i=0;i<=num;i++){
+             int shown=i+1;
              s.AppendInterval(delayt).AppendCallback(()=>{
-               t.text=i.ToString();
+               t.text=shown.ToString();
              });
         }
     }

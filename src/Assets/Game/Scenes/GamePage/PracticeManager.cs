@@ -196,7 +196,7 @@ public class PracticeManager : GamePageManager
                 
                 break;
         }
-        if (step < 4)
+        if (step < 4 && handTips.gameObject.activeSelf)
         {
             showHandTips();
         }

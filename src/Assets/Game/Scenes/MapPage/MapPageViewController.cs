@@ -16,6 +16,7 @@ public class MapPageViewController : MonoBehaviour
     int currentId;
     private bool isGoScene;
     private bool isClick;
+    private Sequence handTipsSeq;
     void Start()
     {
 
@@ -38,7 +39,7 @@ public class MapPageViewController : MonoBehaviour
             }
         }
 
-        Sequence seq = DOTween.Sequence();
+        Sequence seq = handTipsSeq = DOTween.Sequence();
         seq.AppendInterval(2).AppendCallback(() =>
         {
             handTips.gameObject.SetActive(true);
@@ -47,6 +48,12 @@ public class MapPageViewController : MonoBehaviour
             handTips.gameObject.SetActive(false);
         }).SetLoops(-1);
 
+    }
+
+    void OnDestroy()
+    {
+        if (handTipsSeq != null)
+            handTipsSeq.Kill();
     }
 
     void ShowVideoAlert()

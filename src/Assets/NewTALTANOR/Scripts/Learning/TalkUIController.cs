@@ -161,6 +161,7 @@ public class TalkUIController : MonoBehaviour {
 	{
 		btnNext.gameObject.SetActive (true);
 
+		btnNext.DOKill ();
 		btnNext.localScale = Vector3.zero;
 		btnNext.DOScale (m_btnNextSc, 0.5f).SetEase (Ease.OutBack).OnComplete (() => {
 			btnNext.DOScale (m_btnNextSc * 1.2f, 1).SetLoops (-1, LoopType.Yoyo);

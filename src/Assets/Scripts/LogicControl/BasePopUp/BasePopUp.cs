@@ -171,7 +171,10 @@ public class BasePopUp : MonoBehaviour
 					{
 						loadedSprite[asset.path + "/" + array[i].name] = array[i];
 					}
-					loadedTexture2D[asset.path] = array[0].texture;
+					if (array.Length > 0)
+					{
+						loadedTexture2D[asset.path] = array[0].texture;
+					}
 				}
 				break;
 			}
@@ -252,7 +255,10 @@ public class BasePopUp : MonoBehaviour
 			WFrame.PreloadKit[] array = preLoadObjects;
 			foreach (WFrame.PreloadKit preloadKit in array)
 			{
-				updateSource(preloadKit);
+				if (null != preloadKit)
+				{
+					updateSource(preloadKit);
+				}
 			}
 		}
 		yield return new WaitForSeconds(0.05f);

@@ -14,6 +14,12 @@ public class BlockLayer : MonoBehaviour
 		blocks.Add (this);
 	}
 
+	void OnDestroy()
+	{
+		if (blocks.Remove (this) && isAdBlock)
+			isAdBlockShow = false;
+	}
+
 
 	public static void Show(string name = "BlockLayer2")
 	{

@@ -256,7 +256,7 @@ public class GameDataManager : MonoBehaviour {
 	public void changeEarring(Bones2D.Armature model, int idx, bool saveKey = true){
 		var url = string.Empty;
 		if (idx == 0) {
-			url = "Assets/Game/Scenes/Dressup/Sprite/dot.png";
+			url = "Assets/Game/Scenes/Dressup/Sprites/dot.png";
 		} else {
 			url = "Assets/Game/Scenes/Dressup/Sprites/earring/" + idx + ".png";
 		}

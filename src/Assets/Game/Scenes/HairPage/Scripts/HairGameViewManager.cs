@@ -234,7 +234,7 @@ public class HairGameViewManager : BaseView
 		{
 			allCnt += item;
 		}
-		hufasu.GetComponent<SpriteRenderer>().DOFade(1 - (allCnt / maxCnt) * hufasuCnt.Length, 0.1f);
+		hufasu.GetComponent<SpriteRenderer>().DOFade(1 - (allCnt / maxCnt) / hufasuCnt.Length, 0.1f);
 	}
 
 	public void hand_hufasu_tool_end(CollisionTriggerTool tool)

@@ -138,7 +138,7 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
 
-            if (progress > 0.98)
+            if (progress > 0.98 && (cnt - 3) / max <= 0.98)
             {
                 AudioManager.Instance.PlaySoundEffect("UI/shiny");
                 MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒
@@ -205,7 +205,7 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
 
-            if (progress > 0.98)
+            if (progress > 0.98 && (cnt - 3) / max <= 0.98)
             {
                 AudioManager.Instance.PlaySoundEffect("UI/shiny");
                 MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒
@@ -272,7 +272,7 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
 
-            if (progress > 0.98)
+            if (progress > 0.98 && (cnt - 3) / max <= 0.98)
             {
                 AudioManager.Instance.PlaySoundEffect("UI/shiny");
                 MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒

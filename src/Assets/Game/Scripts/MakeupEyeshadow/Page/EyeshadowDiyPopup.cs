@@ -201,7 +201,7 @@ public class EyeshadowDiyPopup : BasePopUp {
                 if(cols == null || cols.Length == 0)
                 {
                     float scale = Mathf.Sin(Time.frameCount) * 0.1f;
-                    drager.transform.localScale += new Vector3(scale, scale, 1);
+                    drager.transform.localScale = Vector3.one * 0.5f + new Vector3(scale, scale, 0);
                 }
                 else
                 {

@@ -287,7 +287,7 @@ public class RacePageManager : GamePageManager
                 GameDataManager.Instance.Makeup.transform.SetParent(makeup);
                 GameDataManager.Instance.Makeup.transform.localPosition = new Vector3(0.044f, -0.853f, 0f);
                 GameDataManager.Instance.Makeup.transform.localScale = Vector3.one * 0.33f;
-                GameDataManager.Instance.Makeup.transform.localRotation = new Quaternion(0,0,0,0);
+                GameDataManager.Instance.Makeup.transform.localRotation = Quaternion.identity;
 
                 GameDataManager.Instance.updateAllSortingForArmature(this.player.player);
 
@@ -581,7 +581,7 @@ public class RacePageManager : GamePageManager
         medalPlates[2].DOAnchorPosX(-130, 1).OnComplete(() => {
 
             finger.gameObject.SetActive(true);
-            finger.position = medalPlates[0].position;
+            finger.position = medalPlates[2].position;
             finger.DOKill();
             finger.DOMove(medals[0].position, 3).SetLoops(-1, LoopType.Restart);
         });
@@ -609,7 +609,7 @@ public class RacePageManager : GamePageManager
     public void StartCount()
     {
         float f = ((float)m_score / ((float)m_totalScore));
-        if (f >= 0.6f && f <= 0.8f)
+        if (f >= 0.6f && f < 0.97f)
         {
             m_rankIndex = 2;
         }

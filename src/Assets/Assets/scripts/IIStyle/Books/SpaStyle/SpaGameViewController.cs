@@ -222,6 +222,7 @@ public class SpaGameViewController : BaseView
 		if(!yaogaoSuc[idx])
 		{
 			yaogaoSuc[idx] = true;
+			isAction = true;
 			AudioManager.Instance.PlaySoundEffect("Spa/ointment");
 			ances[idx].GetChild(0).GetComponent<SpriteRenderer>().DOFade(1,1).OnComplete(()=>{
 				ances[idx].gameObject.SetActive(false);

@@ -6,7 +6,7 @@ public class AdsManagerScript
 
     public void SetGameObjectName(String gameObjectName)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAdsUnityAdapter.getInstance().setGameObjName(gameObjectName);
         }
@@ -15,7 +15,7 @@ public class AdsManagerScript
 
     public bool ShowAd(int adType)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             return TALTANORAdsUnityAdapter.getInstance().showAd(adType);
         }
@@ -25,7 +25,7 @@ public class AdsManagerScript
 
     public void RemoveAd(int adType)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAdsUnityAdapter.getInstance().removeAd(adType);
         }
@@ -33,7 +33,7 @@ public class AdsManagerScript
 
     public void SetPosition(int adType, int positionType)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAdsUnityAdapter.getInstance().setPosition(adType, positionType);
         }
@@ -41,7 +41,7 @@ public class AdsManagerScript
 
     public Vector2 GetBannerSize()
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             return TALTANORAdsUnityAdapter.getInstance().getBannerSize(2720);
         }
@@ -50,7 +50,7 @@ public class AdsManagerScript
 
     public void UnityIsReady()
     {
-        if ((Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer))
+        if ((Application.platform == RuntimePlatform.Android))
         {
         }
     }

@@ -7,7 +7,7 @@ public class AnalyticsSDKScript
 
     public void StartSession(int types)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().startSession(types);
         }
@@ -15,7 +15,7 @@ public class AnalyticsSDKScript
 
     public void StartAllSessions()
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().startAllSession();
         }
@@ -24,7 +24,7 @@ public class AnalyticsSDKScript
 
     public void EndSession()
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().endSession();
         }
@@ -33,7 +33,7 @@ public class AnalyticsSDKScript
 
     public void SendEvent(string action, String label)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().sendEvent(action, label);
         }
@@ -48,7 +48,7 @@ public class AnalyticsSDKScript
     /// </summary>
     public void SendEvent(String category, String action, String label, long value)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().sendEvent(category, action, label, value);
         }
@@ -59,7 +59,7 @@ public class AnalyticsSDKScript
     /// </summary>
     public void SendScreenEvent(String screenName)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().sendScreen(screenName);
         }
@@ -71,7 +71,7 @@ public class AnalyticsSDKScript
     /// </summary>
     public void SendEvent(String eventName, Dictionary<string, String> data)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().sendEventByMap(eventName, data);
         }
@@ -82,7 +82,7 @@ public class AnalyticsSDKScript
     /// </summary>
     public void SendSubAppName(String name)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().sendSubAppName(name);
         }
@@ -90,7 +90,7 @@ public class AnalyticsSDKScript
 
     public void SetDebugMode(bool bIsDebug)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().setDebugMode(bIsDebug);
         }
@@ -98,7 +98,7 @@ public class AnalyticsSDKScript
 
     public bool GetDebugMode()
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             return TALTANORAnalyticsAdapter.getInstance().getDebugMode();
         }
@@ -108,7 +108,7 @@ public class AnalyticsSDKScript
     
     public void SetUserProperty(string key, string value)
     {
-        if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.Android)
         {
             TALTANORAnalyticsAdapter.getInstance().setUserProperty(key, value);
         }
