@@ -361,8 +361,8 @@ public abstract class GamePageManager : BasePageManager
     {
         base.PreLoadComplete();
 
-        Messenger.AddListener("event_unlock_content", OnUnlockContents);
-        Messenger.AddListener("event_unlock_level", OnUnlockLevels);
+        Messenger.AddListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+        Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
 
         Init();
         if (bottomAnchor)
@@ -539,8 +539,8 @@ public abstract class GamePageManager : BasePageManager
     #endregion
     protected override void OnDestroy()
     {
-		Messenger.RemoveListener("event_unlock_content", OnUnlockContents);
-		Messenger.RemoveListener("event_unlock_level", OnUnlockLevels);
+		Messenger.RemoveListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+		Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
 
         PluginManager.Instance.OnAdsShowHandler -= OnAdsShowHandler;
         PluginManager.Instance.OnAdsRemoveHandler -= OnAdsRemoveHandler;

@@ -436,8 +436,8 @@ public class IapPopUp : BasePopUp
         {
             UnlockManager.instance.SaveUnlockFullVersion();
             PluginManager.Instance.IsAdRemovedByIAP = true;
-            Messenger.DispatchEvent("event_unlock_content");
-            Messenger.DispatchEvent("event_unlock_level");
+            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
+            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
         }
         InitBtns();
 
@@ -454,7 +454,7 @@ public class IapPopUp : BasePopUp
         if (!UnlockManager.instance.GetUnlockAllContent())
         {
             UnlockManager.instance.SaveUnlockAllContent();
-            Messenger.DispatchEvent("event_unlock_content");
+            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
         }
         InitBtns();
 
@@ -472,7 +472,7 @@ public class IapPopUp : BasePopUp
         if (!UnlockManager.instance.GetUnlockAllLevel())
         {
             UnlockManager.instance.SaveUnlockAllLevel();
-            Messenger.DispatchEvent("event_unlock_level");
+            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
         }
         InitBtns();
 

@@ -44,7 +44,7 @@ public class ScenLockedController : MonoBehaviour
 
         lockBtn.GetComponent<Button>().enabled = true;
 
-        Messenger.AddListener("event_unlock_level", Remove);
+        Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
     }
 
     private void ShowVideoAlert()
@@ -86,7 +86,7 @@ public class ScenLockedController : MonoBehaviour
     public void Remove()
     {
         AudioManager.Instance.PlaySoundEffect("UI/KeyUnlock");
-        Messenger.RemoveListener("event_unlock_level", Remove);
+        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
 
         enabled = false;
         m_yoyoTween.Kill();

@@ -23,7 +23,7 @@ public class ConfirmPopUpController : MonoBehaviour
 
     public void Show(String info, Action<Boolean> callBack)
     {
-        Messenger.DispatchEvent("event_popup");
+        Messenger.DispatchEvent(GameManager.EVENT_POPUP);
         container.localScale = Vector3.zero;
         OnCallBack = (Action<Boolean>)Delegate.Combine(OnCallBack, callBack);
         mask.DOFade(0.5f, 0.25f);

@@ -75,8 +75,8 @@ public class BasePopUp : MonoBehaviour
 			}
 		}
 		StartPreLoad();
-		Messenger.AddListener("event_unlock_content", OnUnlockContents);
-		Messenger.AddListener("event_unlock_level", OnUnlockLevels);
+		Messenger.AddListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+		Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
 	}
 
 	protected virtual void OnUnlockContents()
@@ -510,8 +510,8 @@ public class BasePopUp : MonoBehaviour
 		}
 		loadedSprite.Clear();
 		loadedTexture2D.Clear();
-		Messenger.RemoveListener("event_unlock_content", OnUnlockContents);
-		Messenger.RemoveListener("event_unlock_level", OnUnlockLevels);
+		Messenger.RemoveListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+		Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
 	}
 
 	public static T Show<T>(string name = null, Transform scaleCenter = null)
