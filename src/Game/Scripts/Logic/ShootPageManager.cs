@@ -41,9 +41,9 @@ public class ShootPageManager : GamePageManager
         if (null != GameDataManager.Instance.Makeup)
         {
             GameDataManager.Instance.Makeup.SetActive(true);
-            var object1 = (player.GetAttachmentByName("makeup").transform);
-            object1.GetComponent<MeshRenderer>().enabled = false;
-            GameDataManager.Instance.Makeup.transform.SetParent(object1);
+            var makeup = (player.GetAttachmentByName("makeup").transform);
+            makeup.GetComponent<MeshRenderer>().enabled = false;
+            GameDataManager.Instance.Makeup.transform.SetParent(makeup);
             GameDataManager.Instance.Makeup.transform.localPosition= new Vector3(0.044f, -0.853f, 0f);
             GameDataManager.Instance.Makeup.transform.localScale= Vector3.one *0.33f;
             GameDataManager.Instance.Makeup.transform.localRotation= new Quaternion(0, 0, 0, 0);
@@ -259,7 +259,7 @@ public class ShootPageManager : GamePageManager
         Texture2D texture = tex.texture as Texture2D;
         int maxHeight=(int)(1024f*(Screen.width/768f));
         Texture2D t = new Texture2D(texture.width, maxHeight, TextureFormat.RGB24, false);
-        int startHeight = (int)((Screen.height - maxHeight) / 2);
+        int startHeight = (Screen.height - maxHeight) / 2;
         print(startHeight);
         print(maxHeight);
         print(texture.height);
@@ -291,8 +291,7 @@ public class ShootPageManager : GamePageManager
     }
 
     public void onChooseBg(RectTransform tf){
-        int i =int.Parse(tf.name);
-        shoot_bg=i;
+        shoot_bg=int.Parse(tf.name);
         m_chooseBg.SetActive(false);
         AudioManager.Instance.PlaySoundEffect("Shoot/2");
         float tt =10;

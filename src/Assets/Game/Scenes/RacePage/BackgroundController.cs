@@ -27,9 +27,9 @@ public class BackgroundController : MonoBehaviour
 
         if (isRoll)
         {
-            float y = bg.uvRect.x + speed * Time.deltaTime;
-            y = y > 0 ? y - 1 : y;
-            bg.uvRect = new Rect(y, 0, 1, 1);
+            float x = bg.uvRect.x + speed * Time.deltaTime;
+            x = x > 0 ? x - 1 : x;
+            bg.uvRect = new Rect(x, 0, 1, 1);
         }
     }
 }

@@ -119,28 +119,28 @@ public class PlayButtonController : MonoBehaviour
         bing.transform.DOScale(1.0f, 0.5f).SetEase(Ease.OutBack);
 
         Transform showTarget;
-        int m_score = 0;
+        int score = 0;
     
         if (movePathCnt < 4)
         {
             showTarget = good.transform;
-            m_score = 1;
+            score = 1;
             AudioManager.Instance.PlaySoundEffect("ingame/good");
         }
         else if (movePathCnt < 8)
         {
             showTarget = cool.transform;
-            m_score = 3;
+            score = 3;
             AudioManager.Instance.PlaySoundEffect("ingame/cool");
         }
         else
         {
             showTarget = perfect.transform;
-            m_score = 5;
+            score = 5;
             AudioManager.Instance.PlaySoundEffect("ingame/perfect");
         }
 
-        RacePageManager.Instance.m_score += m_score;
+        RacePageManager.Instance.m_score += score;
        
         showTarget.DOScale(1, 0.4f).SetDelay(0.1f).SetEase(Ease.OutBack).OnComplete(() => {
             this.gameObject.SetActive(false);

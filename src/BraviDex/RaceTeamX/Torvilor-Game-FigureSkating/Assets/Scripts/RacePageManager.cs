@@ -21,7 +21,7 @@ public class RacePageManager : GamePageManager
 
     private bool isCanAddPBtn = true;
 
-    private float _maxParticleTime = 120;
+    private float _maxPracticeTime = 120;
     private int _maxPraCnt = 15;
     private int m_totalScore;
     public int m_score;
@@ -355,7 +355,7 @@ public class RacePageManager : GamePageManager
                 {
                     print(texture.width);
                     print(texture.height);
-                    player.ChangeSpriteFrame("hair-1", (Texture)texture);
+                    player.ChangeSpriteFrame("hair-1", texture);
 
                 }));
 
@@ -373,7 +373,7 @@ public class RacePageManager : GamePageManager
                 {
                     print(texture.width);
                     print(texture.height);
-                    player.ChangeSpriteMesh("hair-0", (Texture)texture);
+                    player.ChangeSpriteMesh("hair-0", texture);
 
                 }));
             }
@@ -386,7 +386,7 @@ public class RacePageManager : GamePageManager
 
                     StartCoroutine(WFrame.AssetKit.LoadTextureAsync(url, (texture) =>
                     {
-                        this.player.player.ChangeSpriteMesh("hair-0", (Texture)texture);
+                        this.player.player.ChangeSpriteMesh("hair-0", texture);
 
                     }));
                 }
@@ -490,7 +490,7 @@ public class RacePageManager : GamePageManager
     {
         
 
-        Transform container = sucPhotoContainer.GetChild(0) as Transform;
+        Transform container = sucPhotoContainer.GetChild(0);
         container.gameObject.SetActive(true);
         RawImage img = sucPhotoContainer.GetChild(1).GetComponent<RawImage>();
         img.texture = t;
@@ -519,7 +519,7 @@ public class RacePageManager : GamePageManager
 
 
 
-        int space = (int)((Screen.height- height) / 2);
+        int space = (Screen.height- height) / 2;
 
         print(space);
         print(height);
@@ -644,7 +644,7 @@ public class RacePageManager : GamePageManager
         _raceTime = 0;
         isCanAddPBtn = true;
         practiceCnt = 0;
-        progressTxt.text = "0 / " + 15;
+        progressTxt.text = "0 / " + _maxPraCnt;
     }
 
     private void Update()
@@ -735,7 +735,7 @@ public class RacePageManager : GamePageManager
 
         for (int i = 0; i < 9; ++i)
         {
-            int row = (int)(i/3);
+            int row = i/3;
             int colum = i % 3;
 
             float sh = 824;
@@ -821,7 +821,7 @@ public class RacePageManager : GamePageManager
 	private bool checkPracticeGame(float deltaTime)
 	{
 		_totalPracticeTime += deltaTime;
-		if (_totalPracticeTime > _maxParticleTime)
+		if (_totalPracticeTime > _maxPracticeTime)
 		{
 			StopGame();
             if (practiceCnt >= 9)
@@ -835,7 +835,7 @@ public class RacePageManager : GamePageManager
 			return false;
 		}
 		progress.transform.parent.gameObject.SetActive(true);
-		float percent = _totalPracticeTime * 1.0f / _maxParticleTime;
+		float percent = _totalPracticeTime * 1.0f / _maxPracticeTime;
 		progress.DOKill();
 		progress.DOFillAmount(percent, 0.1f);
 		if (!isCanAddPBtn)
