@@ -518,7 +518,7 @@ public abstract class GamePageManager : BasePageManager
         if (!UnlockManager.instance.GetMapSceneUnlockStatus(sceneId))
         {
             Transform tm = Resources.Load<Transform>("SceneLocked");
-            Transform item = GameObject.Instantiate(tm) as Transform;
+            Transform item = GameObject.Instantiate(tm);
 
             var lk = item.GetComponent<ScenLockedController>();
             lk.unlockId = sceneId;

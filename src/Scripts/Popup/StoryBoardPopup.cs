@@ -68,12 +68,12 @@ public class StoryBoardPopup : BasePopUp
         Invoke("Close", soundTime);
     }
 
-    public static StoryBoardPopup ShowStoyBoard(string bgurl, string txtInfoUrl, string sounds, float soundTime)
+    public static StoryBoardPopup ShowStoyBoard(string bgurl, string txtInfoUrl, string sound, float soundTime)
     {
         var popup = Show<StoryBoardPopup>();
         popup.bgUrl = bgurl;
         popup.txtInfoUrl = txtInfoUrl;
-        popup.sound = sounds;
+        popup.sound = sound;
         popup.soundTime = soundTime;
 
         return popup;
