@@ -43,7 +43,7 @@ public class MakeupUIController : MonoBehaviour
     Vector2 eyelinerPos = Vector2.zero;
     Vector2 eyelashPos = Vector2.zero;
     Vector2 blusherPos = Vector2.zero;
-    Vector2 litPos = Vector2.zero;
+    Vector2 lipPos = Vector2.zero;
     Vector2 mutLipPos = Vector2.zero;
     Vector2 eyeshadowPos = Vector2.zero;
     RectTransform m_currentBar;
@@ -294,11 +294,11 @@ public class MakeupUIController : MonoBehaviour
 
     public void jumpLipsticker()
     {
-        if (litPos == Vector2.zero)
+        if (lipPos == Vector2.zero)
         {
-            litPos = lipstickTool.anchoredPosition;
+            lipPos = lipstickTool.anchoredPosition;
         }
-        lipstickTool.anchoredPosition = litPos;
+        lipstickTool.anchoredPosition = lipPos;
         jumpTool(lipstickTool);
     }
 

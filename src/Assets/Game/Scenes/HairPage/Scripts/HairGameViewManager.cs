@@ -156,7 +156,7 @@ public class HairGameViewManager : BaseView
 		if (dirtyHairCnt < maxCnt)
 		{
 			dirtyHairCnt++;
-			var percent = (float)dirtyHairCnt / (float)maxCnt;
+			var percent = (float)dirtyHairCnt / maxCnt;
 
 			var sp = tool.currentCollider.GetComponent<SpriteRenderer>();
 			sp.DOKill();
@@ -221,7 +221,7 @@ public class HairGameViewManager : BaseView
 		if (hufasuCnt[index] < maxCnt)
 		{
 			hufasuCnt[index]++;
-			var percent = (float)hufasuCnt[index] / (float)maxCnt;
+			var percent = (float)hufasuCnt[index] / maxCnt;
 
 			var sp = tool.currentCollider.GetComponent<SpriteRenderer>();
 			sp.DOKill();
@@ -446,12 +446,12 @@ public class HairGameViewManager : BaseView
 		{
 			isColorComb = true;
 			tool.SetDragEnable(false);
-			var token = tool.drager.dragTarget;
+			var comb = tool.drager.dragTarget;
 			var seq = DOTween.Sequence();
 
 			foreach (var item in tool.currentCollider.transform.GetChild(0).GetComponentsInChildren<Transform>())
 			{
-				seq.Append(token.DOMove(item.position, 0.5f)).AppendInterval(0.2f);
+				seq.Append(comb.DOMove(item.position, 0.5f)).AppendInterval(0.2f);
 			}
 
 			seq.AppendCallback(() =>

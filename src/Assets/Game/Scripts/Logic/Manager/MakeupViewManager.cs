@@ -67,8 +67,7 @@ public class MakeupViewManager : BaseView
         {
             return;
         }
-        var p = toolBoxPos[index];
-        if(p == Vector3.zero)
+        if(toolBoxPos[index] == Vector3.zero)
         {
             toolBoxPos[index] = curBox.localPosition;
         }
@@ -80,12 +79,12 @@ public class MakeupViewManager : BaseView
 
     public void onHoverZexia(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name)-1;
-        print(temp);
-        if (zexiaCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name)-1;
+        print(index);
+        if (zexiaCnts[index] < maxCnt)
         {
-            zexiaCnts[temp] += 3;
-            float progress = zexiaCnts[temp] / maxCnt;
+            zexiaCnts[index] += 3;
+            float progress = zexiaCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(progress, 0.1f);
@@ -104,9 +103,9 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
         }
-        else if (!zexiaSucs[temp])
+        else if (!zexiaSucs[index])
         {
-            zexiaSucs[temp] = true;
+            zexiaSucs[index] = true;
             tool.currentCollider.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().DOFade(0, 0.2f);
             AudioManager.Instance.PlaySoundEffect("UI/shiny");
             MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒
@@ -115,11 +114,11 @@ public class MakeupViewManager : BaseView
 
     public void onHoverZexiabi(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name) - 1;
-        if (zexiaSucs[temp]&&zexiabiCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name) - 1;
+        if (zexiaSucs[index]&&zexiabiCnts[index] < maxCnt)
         {
-            zexiabiCnts[temp] += 3;
-            float progress = zexiabiCnts[temp] / maxCnt;
+            zexiabiCnts[index] += 3;
+            float progress = zexiabiCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(1-progress, 0.1f);
@@ -148,11 +147,11 @@ public class MakeupViewManager : BaseView
 
     public void onHoverXiurong(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name) - 1;
-        if (xiurongCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name) - 1;
+        if (xiurongCnts[index] < maxCnt)
         {
-            xiurongCnts[temp] += 3;
-            float progress = xiurongCnts[temp] / maxCnt;
+            xiurongCnts[index] += 3;
+            float progress = xiurongCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(progress, 0.1f);
@@ -171,9 +170,9 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
         }
-        else if (!xiurongSucs[temp])
+        else if (!xiurongSucs[index])
         {
-            xiurongSucs[temp] = true;
+            xiurongSucs[index] = true;
             tool.currentCollider.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().DOFade(0, 0.2f);
             AudioManager.Instance.PlaySoundEffect("UI/shiny");
             MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒
@@ -182,11 +181,11 @@ public class MakeupViewManager : BaseView
 
     public void onHoverXiurongbi(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name) - 1;
-        if (xiurongSucs[temp] && xiurongbiCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name) - 1;
+        if (xiurongSucs[index] && xiurongbiCnts[index] < maxCnt)
         {
-            xiurongbiCnts[temp] += 3;
-            float progress = xiurongbiCnts[temp] / maxCnt;
+            xiurongbiCnts[index] += 3;
+            float progress = xiurongbiCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(1-progress, 0.1f);
@@ -215,11 +214,11 @@ public class MakeupViewManager : BaseView
 
     public void onHoverHighLine(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name) - 1;
-        if (highlineCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name) - 1;
+        if (highlineCnts[index] < maxCnt)
         {
-            highlineCnts[temp] += 3;
-            float progress = highlineCnts[temp] / maxCnt;
+            highlineCnts[index] += 3;
+            float progress = highlineCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(progress, 0.1f);
@@ -238,9 +237,9 @@ public class MakeupViewManager : BaseView
             if (progress > 0.01f) img2.DOFillAmount(progress, 0.1f);
             else img2.DOFillAmount(progress, 0f);
         }
-        else if (!highlineSucs[temp])
+        else if (!highlineSucs[index])
         {
-            highlineSucs[temp] = true;
+            highlineSucs[index] = true;
             tool.currentCollider.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().DOFade(0, 0.5f);
             AudioManager.Instance.PlaySoundEffect("UI/shiny");
             MakeupPageManager.Instance.quanpingsmallParticle.Play(); //此处全屏黄色方形小塑粒
@@ -249,11 +248,11 @@ public class MakeupViewManager : BaseView
 
     public void onHoverHighLinebi(CollisionTriggerTool tool)
     {
-        var temp = int.Parse(tool.currentCollider.name) - 1;
-        if (highlineSucs[temp] && highlinebiCnts[temp] < maxCnt)
+        var index = int.Parse(tool.currentCollider.name) - 1;
+        if (highlineSucs[index] && highlinebiCnts[index] < maxCnt)
         {
-            highlinebiCnts[temp] += 3;
-            float progress = highlinebiCnts[temp] / maxCnt;
+            highlinebiCnts[index] += 3;
+            float progress = highlinebiCnts[index] / maxCnt;
             var img = tool.currentCollider.GetComponent<SpriteRenderer>();
             img.DOKill();
             img.DOFade(1-progress, 0.1f);

@@ -65,17 +65,17 @@ public class EyeshadowDiyPopup : BasePopUp {
     /// <param name="btn"></param>
     public void showSidebar(RectTransform btn)
 	{
-        RectTransform scource = null;
+        RectTransform bar = null;
 
         int index = 0;
         if (btn == null)
         {
-            scource = icons[index];
+            bar = icons[index];
         }
         else
         {
             index = int.Parse(btn.name) -1 ;
-            scource = icons[index];
+            bar = icons[index];
         }
 
         //  hide the opened sidebar
@@ -84,19 +84,19 @@ public class EyeshadowDiyPopup : BasePopUp {
 		AudioManager.Instance.PlaySoundEffect("UI/RopeSwing" , 1 , 0);
 
         sidebar.gameObject.SetActive(true);
-        scource.gameObject.SetActive(true);
+        bar.gameObject.SetActive(true);
 
         //  reset the UI bar to the content
-        scource.SetParent(m_sidebarContent);
-        scource.localScale = Vector3.one;
-        scource.anchoredPosition = new Vector2(0, scource.sizeDelta.y * 0.5f);
+        bar.SetParent(m_sidebarContent);
+        bar.localScale = Vector3.one;
+        bar.anchoredPosition = new Vector2(0, bar.sizeDelta.y * 0.5f);
         //  resize the content
-        m_sidebarContent.sizeDelta = new Vector2(m_sidebarContent.sizeDelta.x, scource.sizeDelta.y);
+        m_sidebarContent.sizeDelta = new Vector2(m_sidebarContent.sizeDelta.x, bar.sizeDelta.y);
         m_sidebarContent.anchoredPosition = Vector2.zero;
 
         //  show the animation
-        scource.DOKill();
-        scource.DOAnchorPosY(0, 0.75f).SetEase(Ease.InOutSine);
+        bar.DOKill();
+        bar.DOAnchorPosY(0, 0.75f).SetEase(Ease.InOutSine);
         if (isLeft)
         {
             for (int i = 0; i < _leftPens.Length; i++)
@@ -164,19 +164,19 @@ public class EyeshadowDiyPopup : BasePopUp {
             GamePageManager.gamePageInstance.SetSounds(new string[] { "UI/item_selection", "UI/item_selection_1", "UI/item_selection_2" });
             GamePageManager.gamePageInstance.PlayRandomSound(0, false);
             Image icon = go.transform.Find("icon").GetComponent<Image>();
-            GameObject temp = new GameObject(icon.sprite.name);
-            temp.transform.parent = container;
+            GameObject sticker = new GameObject(icon.sprite.name);
+            sticker.transform.parent = container;
             float dx = Random.Range(0, 10) / 10.0f - 1.0f;
             float dy = Random.Range(0, 10) / 10.0f - 1.0f;
-            temp.transform.localPosition = new Vector3(1.2f + dx, 1.2f + dy, 0);
-            temp.transform.localScale = Vector3.one * 0.5f;
-            SpriteRenderer sd = temp.AddComponent<SpriteRenderer>();
+            sticker.transform.localPosition = new Vector3(1.2f + dx, 1.2f + dy, 0);
+            sticker.transform.localScale = Vector3.one * 0.5f;
+            SpriteRenderer sd = sticker.AddComponent<SpriteRenderer>();
             sd.sprite = icon.sprite;
             sd.sortingLayerName = "ui";
             sd.sortingOrder = 7;
-            BoxCollider2D col2 = temp.AddComponent<BoxCollider2D>();
+            BoxCollider2D col2 = sticker.AddComponent<BoxCollider2D>();
             col2.isTrigger = true;
-            SpriteDrag drager = temp.AddComponent<SpriteDrag>();
+            SpriteDrag drager = sticker.AddComponent<SpriteDrag>();
             drager.dragCheckUGUI = false;
             drager.dragOffsetZ = -1;
             drager.isDragOriginPoint = true;
@@ -187,11 +187,11 @@ public class EyeshadowDiyPopup : BasePopUp {
                 Collider2D[] cols = Physics2D.OverlapPointAll(obj.transform.position, 1 << LayerMask.NameToLayer("UI"));
                 if (cols == null || cols.Length == 0)
                 {
-                    Transform temp1 = obj.transform;
+                    Transform stickerTransform = obj.transform;
                     Destroy(obj);
-                    temp1.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InBack).OnComplete(delegate ()
+                    stickerTransform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InBack).OnComplete(delegate ()
                     {
-                        Destroy(temp1.gameObject);
+                        Destroy(stickerTransform.gameObject);
                     });
                 }
             };
