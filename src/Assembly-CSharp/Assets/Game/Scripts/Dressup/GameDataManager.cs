@@ -67,7 +67,7 @@ public class GameDataManager : MonoBehaviour {
 	private List<Data> m_designDataList = new List<Data>();
     
 	private Texture nullTexture;
-	private static Data[] m_svaeDatas;
+	private static Data[] m_saveDatas;
 	private GameObject m_makeup;
 
 	public string[] topKeys = new string[]{
@@ -121,7 +121,7 @@ public class GameDataManager : MonoBehaviour {
 	public void printSaveDatas(){
 		print ("----------save datas ------");
 		int idx = 0;
-		foreach (var data in m_svaeDatas) {
+		foreach (var data in m_saveDatas) {
 			print ("current idx " + idx);
 			print (data.isVisible);
 			print (data.path);
@@ -131,19 +131,19 @@ public class GameDataManager : MonoBehaviour {
 	}
 
 	private void initDatas(){
-		m_svaeDatas = new Data[15];
+		m_saveDatas = new Data[15];
 		for (int i = 0; i < defaultVisible.Length; i++) {
-			m_svaeDatas [i].isVisible = defaultVisible [i];
+			m_saveDatas [i].isVisible = defaultVisible [i];
 		}
 	}
 
 	public Data getDatasByKey(SaveKey key){
-		return m_svaeDatas [(int)key];
+		return m_saveDatas [(int)key];
 	}
 
 	public void setValueByKey(SaveKey key, string path, bool isVisible = true){
-		m_svaeDatas [(int)key].path = path;
-		m_svaeDatas [(int)key].isVisible = isVisible;
+		m_saveDatas [(int)key].path = path;
+		m_saveDatas [(int)key].isVisible = isVisible;
 	}
 
 	public GameObject Makeup{
@@ -262,8 +262,8 @@ public class GameDataManager : MonoBehaviour {
 		}
 
 		StartCoroutine (AssetKit.LoadSpriteAsync (url, (spt) => {
-			var headwear = model.GetAttachmentByName("hair-1").transform.GetChild(1);
-			headwear.GetComponent<SpriteRenderer>().sprite = spt;
+			var earring = model.GetAttachmentByName("hair-1").transform.GetChild(1);
+			earring.GetComponent<SpriteRenderer>().sprite = spt;
 		}));
 
 		if (saveKey) {

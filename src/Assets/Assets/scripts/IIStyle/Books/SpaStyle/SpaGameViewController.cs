@@ -132,7 +132,7 @@ public class SpaGameViewController : BaseView
 	void OnClick(SpriteLayerInputManager.TouchEvent evt)
 	{
 		print(evt.pressObject.name);
-		Transform tarns = evt.pressObject.transform;
+		Transform trans = evt.pressObject.transform;
 		if(evt.pressObject.name == "left")
 		{
 			if(leftDone && !leftSuc)
@@ -141,7 +141,7 @@ public class SpaGameViewController : BaseView
 				handtips.gameObject.SetActive(false);
 				handtips.transform.DOKill();
 				AudioManager.Instance.PlaySoundEffect("Spa/vo/4");
-				tarns.DOLocalMoveY(-5,0.5f).OnComplete(()=>{
+				trans.DOLocalMoveY(-5,0.5f).OnComplete(()=>{
 					eyeMaskToolLeft.enabled = true;
 				});
 
@@ -152,7 +152,7 @@ public class SpaGameViewController : BaseView
 			{
 				rightSuc = true;
 				AudioManager.Instance.PlaySoundEffect("Spa/vo/4");
-				tarns.DOLocalMoveY(-5,0.5f).OnComplete(()=>{
+				trans.DOLocalMoveY(-5,0.5f).OnComplete(()=>{
 					eyeMaskToolRight.enabled = true;
 				});
 			}
@@ -239,14 +239,14 @@ public class SpaGameViewController : BaseView
 		isBitieAction = true;
 		string s = tool.name;
 		int idx = int.Parse(s.Substring(s.LastIndexOf("e")+1))-1;
-		Transform bunny = tool.currentCollider.transform.GetChild(idx);
-		bunny.gameObject.SetActive(true);
+		Transform strip = tool.currentCollider.transform.GetChild(idx);
+		strip.gameObject.SetActive(true);
 
 		tool.SetDragEnable(false);
 		tool.drager.BackPosition();
 		tool.drager.dragTarget.gameObject.SetActive(false);
 		tool.currentCollider.GetComponent<BoxCollider2D>().enabled = false;
-		showCountDownForProgress(bunny.position);
+		showCountDownForProgress(strip.position);
 	}
 
 
