@@ -46,21 +46,21 @@ public class PracticeManager : GamePageManager
             };
             spriteDrag.OnDragAction += (SpriteDrag obj) =>
             {
-                int tmpIndex2 = 0; 
-                for(tmpIndex2 = 0; tmpIndex2<  dragers.Length;tmpIndex2++)
+                int dragIndex = 0; 
+                for(dragIndex = 0; dragIndex<  dragers.Length;dragIndex++)
                 {
-                    if(dragers[tmpIndex2].name == obj.name)
+                    if(dragers[dragIndex].name == obj.name)
                     {
                         break;
                     }
                 }
-                if(step == tmpIndex2)
+                if(step == dragIndex)
                 {
-                    Collider2D col = targets[tmpIndex2].GetComponent<Collider2D>();
-                    Collider2D[] col2 = Physics2D.OverlapPointAll(obj.transform.position, 1 << LayerMask.NameToLayer("Default"));
-                    foreach (Collider2D col3 in col2)
+                    Collider2D col = targets[dragIndex].GetComponent<Collider2D>();
+                    Collider2D[] hits = Physics2D.OverlapPointAll(obj.transform.position, 1 << LayerMask.NameToLayer("Default"));
+                    foreach (Collider2D hit in hits)
                     {
-                        if (col == col3)
+                        if (col == hit)
                         {
                             onHoverImageByIndex(spriteDrag);
                         }

@@ -67,8 +67,8 @@ public class AndroidHelper
 	public static AndroidJavaObject getObj()
 	{
 		AndroidJavaClass jcUnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject jAraQOjbect = jcUnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-		return jAraQOjbect;
+		AndroidJavaObject activity = jcUnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+		return activity;
 	}
 
 	public static AndroidJavaObject getInternalAndroidObject()
