@@ -270,7 +270,7 @@ public class BasePageManager : MonoBehaviour
 
                             if (sprites.Length > 0)
                             {
-                                cachedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                                cachedTexture2D[asset.path] = sprites[0].texture;
                             }
                         }
                     }
@@ -285,7 +285,7 @@ public class BasePageManager : MonoBehaviour
                             }
                             if (sprites.Length > 0)
                             {
-                                loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                                loadedTexture2D[asset.path] = sprites[0].texture;
                             }
                         }
                     }
@@ -466,7 +466,7 @@ public class BasePageManager : MonoBehaviour
         {
             if (sprite != null && sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
             {
-                DestroyImmediate(sprite as UnityEngine.Object, false);
+                DestroyImmediate(sprite, false);
             }
         }
 
@@ -474,7 +474,7 @@ public class BasePageManager : MonoBehaviour
         {
             if (texture != null)
             {
-                DestroyImmediate(texture as UnityEngine.Object, false);
+                DestroyImmediate(texture, false);
             }
         }
 
@@ -488,7 +488,7 @@ public class BasePageManager : MonoBehaviour
         {
             if (sprite != null && sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
             {
-                DestroyImmediate(sprite as UnityEngine.Object, false);
+                DestroyImmediate(sprite, false);
             }
         }
 
@@ -496,7 +496,7 @@ public class BasePageManager : MonoBehaviour
         {
             if (texture != null)
             {
-                DestroyImmediate(texture as UnityEngine.Object, false);
+                DestroyImmediate(texture, false);
             }
         }
 

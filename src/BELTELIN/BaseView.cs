@@ -87,7 +87,7 @@ public class BaseView : MonoBehaviour
                         }
                         if (sprites.Length > 0)
                         {
-                            loadedTexture2D[asset.path] = sprites[0].texture as Texture2D;
+                            loadedTexture2D[asset.path] = sprites[0].texture;
                         }
                     }
                     break;
@@ -185,7 +185,7 @@ public class BaseView : MonoBehaviour
         {
             if (sprite != null && sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
             {
-                DestroyImmediate(sprite as UnityEngine.Object, false);
+                DestroyImmediate(sprite, false);
             }
         }
 
@@ -193,7 +193,7 @@ public class BaseView : MonoBehaviour
         {
             if (texture != null)
             {
-                DestroyImmediate(texture as UnityEngine.Object, false);
+                DestroyImmediate(texture, false);
             }
         }
 

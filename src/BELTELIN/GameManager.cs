@@ -1,7 +1,5 @@
 public class GameManager
 {
-    #region S
-
     public const string EVENT_UNLOCK_CONTENT = "event_unlock_content";
     public const string EVENT_UNLOCK_LEVEL = "event_unlock_level";
     public const string EVENT_POPUP = "event_popup";
@@ -21,7 +19,4 @@ public class GameManager
     }
 
     public const string EVENT_UIEVENT_SET_PROGRESS = "EVENT_UIEVENT_SET_PROGRESS";
-
-    #endregion
-
 }

@@ -109,22 +109,21 @@ public class BasePopUp : MonoBehaviour
 	{
 		if (preLoadObjects != null && preLoadObjects.Length > 0)
 		{
-			List<BasePageManager.Asset> list = new List<BasePageManager.Asset>();
+			List<BasePageManager.Asset> assets = new List<BasePageManager.Asset>();
 			for (int i = 0; i < preLoadObjects.Length; i++)
 			{
 				WFrame.PreloadKit preloadKit = preLoadObjects[i];
 				if (null != preloadKit)
 				{
-					list.Add(preloadKit.assetInfo);
+					assets.Add(preloadKit.assetInfo);
 				}
 			}
-			AddPreloadAssets(list);
+			AddPreloadAssets(assets);
 		}
 		if (preLoadTextures != null && preLoadTextures.Length > 0)
 		{
 			m_loadTotal = preLoadTextures.Length;
-			BasePageManager.Asset[] array = preLoadTextures;
-			foreach (BasePageManager.Asset asset in array)
+			foreach (BasePageManager.Asset asset in preLoadTextures)
 			{
 				StartCoroutine(LoadAsset(asset));
 			}
@@ -155,25 +154,25 @@ public class BasePopUp : MonoBehaviour
 			case BasePageManager.AssetType.Texture2D:
 				if (!loadedTexture2D.ContainsKey(asset.path))
 				{
-					ResourceRequest rr2 = Resources.LoadAsync<Texture2D>(asset.path);
-					yield return rr2;
-					if (rr2.isDone)
+					ResourceRequest rr = Resources.LoadAsync<Texture2D>(asset.path);
+					yield return rr;
+					if (rr.isDone)
 					{
-						loadedTexture2D[asset.path] = (rr2.asset as Texture2D);
+						loadedTexture2D[asset.path] = (rr.asset as Texture2D);
 					}
 				}
 				break;
 			case BasePageManager.AssetType.Sprites:
 				if (!loadedTexture2D.ContainsKey(asset.path))
 				{
-					Sprite[] array = Resources.LoadAll<Sprite>(asset.path);
-					for (int i = 0; i < array.Length; i++)
+					Sprite[] sprites = Resources.LoadAll<Sprite>(asset.path);
+					for (int i = 0; i < sprites.Length; i++)
 					{
-						loadedSprite[asset.path + "/" + array[i].name] = array[i];
+						loadedSprite[asset.path + "/" + sprites[i].name] = sprites[i];
 					}
-					if (array.Length > 0)
+					if (sprites.Length > 0)
 					{
-						loadedTexture2D[asset.path] = array[0].texture;
+						loadedTexture2D[asset.path] = sprites[0].texture;
 					}
 				}
 				break;
@@ -252,8 +251,7 @@ public class BasePopUp : MonoBehaviour
 		OnStart();
 		if (preLoadObjects != null && preLoadObjects.Length > 0)
 		{
-			WFrame.PreloadKit[] array = preLoadObjects;
-			foreach (WFrame.PreloadKit preloadKit in array)
+			foreach (WFrame.PreloadKit preloadKit in preLoadObjects)
 			{
 				if (null != preloadKit)
 				{
@@ -269,7 +267,7 @@ public class BasePopUp : MonoBehaviour
 		}
 		else
 		{
-			if ((bool)scaleCenter)
+			if (scaleCenter)
 			{
 				container.position = scaleCenter.position;
 				container.DOMove(m_ContainerPos, 0.8f).SetEase(Ease.OutQuart);
@@ -281,8 +279,7 @@ public class BasePopUp : MonoBehaviour
 			}
 			yield return container.DOScale(scale, 0.8f).SetEase(Ease.OutQuart).WaitForCompletion();
 		}
-		Graphic[] array2 = animDisables;
-		foreach (Graphic graphic in array2)
+		foreach (Graphic graphic in animDisables)
 		{
 			if (graphic != null)
 			{
@@ -320,9 +317,9 @@ public class BasePopUp : MonoBehaviour
 		yield return www;
 		if (www.isDone)
 		{
-			if ((bool)sr)
+			if (sr)
 			{
-				if ((bool)sr.sprite && !sr.sprite.packed && (bool)sr.sprite.texture)
+				if (sr.sprite && !sr.sprite.packed && sr.sprite.texture)
 				{
 					UnityEngine.Object.DestroyImmediate(sr.sprite.texture, false);
 					UnityEngine.Object.DestroyImmediate(sr.sprite, false);
@@ -336,7 +333,7 @@ public class BasePopUp : MonoBehaviour
 			{
 				Texture2D texture = www.textureNonReadable;
 				texture.wrapMode = TextureWrapMode.Clamp;
-				if ((bool)sr)
+				if (sr)
 				{
 					sr.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.one * 0.5f, 100f, 0u, SpriteMeshType.FullRect);
 				}
@@ -348,7 +345,7 @@ public class BasePopUp : MonoBehaviour
 			}
 			else if (callBack != null)
 			{
-				callBack((Texture2D)null);
+				callBack(null);
 			}
 		}
 		www.Dispose();
@@ -360,9 +357,9 @@ public class BasePopUp : MonoBehaviour
 		yield return www;
 		if (www.isDone)
 		{
-			if ((bool)sr)
+			if (sr)
 			{
-				if ((bool)sr.sprite && !sr.sprite.packed && (bool)sr.sprite.texture)
+				if (sr.sprite && !sr.sprite.packed && sr.sprite.texture)
 				{
 					UnityEngine.Object.DestroyImmediate(sr.sprite.texture, false);
 					UnityEngine.Object.DestroyImmediate(sr.sprite, false);
@@ -376,7 +373,7 @@ public class BasePopUp : MonoBehaviour
 			{
 				Texture2D texture = www.textureNonReadable;
 				texture.wrapMode = TextureWrapMode.Clamp;
-				if ((bool)sr)
+				if (sr)
 				{
 					sr.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.one * 0.5f, 100f, 0u, SpriteMeshType.FullRect);
 					sr.SetNativeSize();
@@ -389,7 +386,7 @@ public class BasePopUp : MonoBehaviour
 			}
 			else if (callBack != null)
 			{
-				callBack((Texture2D)null);
+				callBack(null);
 			}
 		}
 		www.Dispose();
@@ -401,7 +398,7 @@ public class BasePopUp : MonoBehaviour
 		yield return www;
 		if (www.isDone)
 		{
-			if ((bool)sr && (bool)sr.texture)
+			if (sr && sr.texture)
 			{
 				UnityEngine.Object.DestroyImmediate(sr.texture, false);
 			}
@@ -418,7 +415,7 @@ public class BasePopUp : MonoBehaviour
 			}
 			else if (callBack != null)
 			{
-				callBack((Texture2D)null);
+				callBack(null);
 			}
 		}
 		www.Dispose();
@@ -442,7 +439,7 @@ public class BasePopUp : MonoBehaviour
 			}
 			else if (callBack != null)
 			{
-				callBack((Texture2D)null);
+				callBack(null);
 			}
 		}
 		www.Dispose();
@@ -474,7 +471,7 @@ public class BasePopUp : MonoBehaviour
 		}
 		else
 		{
-			if ((bool)scaleCenter)
+			if (scaleCenter)
 			{
 				container.DOMove(scaleCenter.position, 0.6f).SetEase(Ease.OutQuart);
 			}
@@ -494,18 +491,18 @@ public class BasePopUp : MonoBehaviour
 
 	protected virtual void OnDestroy()
 	{
-		foreach (Sprite value in loadedSprite.Values)
+		foreach (Sprite sprite in loadedSprite.Values)
 		{
-			if (value != null && value.textureRect.width == (float)value.texture.width && value.textureRect.height == (float)value.texture.height)
+			if (sprite != null && sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
 			{
-				UnityEngine.Object.DestroyImmediate(value);
+				UnityEngine.Object.DestroyImmediate(sprite);
 			}
 		}
-		foreach (Texture2D value2 in loadedTexture2D.Values)
+		foreach (Texture2D texture in loadedTexture2D.Values)
 		{
-			if (value2 != null)
+			if (texture != null)
 			{
-				UnityEngine.Object.DestroyImmediate(value2);
+				UnityEngine.Object.DestroyImmediate(texture);
 			}
 		}
 		loadedSprite.Clear();
@@ -516,16 +513,16 @@ public class BasePopUp : MonoBehaviour
 
 	public static T Show<T>(string name = null, Transform scaleCenter = null)
 	{
-		Transform transform = UnityEngine.Object.Instantiate(Resources.Load<Transform>(name ?? typeof(T).Name));
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Canvas");
-		transform.SetParent(gameObject.transform);
-		transform.transform.localScale = Vector3.one;
-		transform.transform.localPosition = Vector3.zero;
-		BasePopUp component = transform.GetComponent<BasePopUp>();
-		if ((bool)component)
+		Transform popup = UnityEngine.Object.Instantiate(Resources.Load<Transform>(name ?? typeof(T).Name));
+		GameObject canvas = GameObject.FindGameObjectWithTag("Canvas");
+		popup.SetParent(canvas.transform);
+		popup.transform.localScale = Vector3.one;
+		popup.transform.localPosition = Vector3.zero;
+		BasePopUp component = popup.GetComponent<BasePopUp>();
+		if (component)
 		{
 			component.scaleCenter = scaleCenter;
 		}
-		return transform.GetComponent<T>();
+		return popup.GetComponent<T>();
 	}
 }
