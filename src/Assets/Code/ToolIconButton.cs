@@ -167,7 +167,7 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
 
     void ShowIapPopUp()
     {
-        Transform t = Instantiate(Resources.Load<Transform>("IapPopUp")) as Transform;
+        Transform t = Instantiate(Resources.Load<Transform>("IapPopUp"));
         t.SetParent(GameObject.FindGameObjectWithTag("Canvas").transform);
         t.localScale = Vector3.one;
         t.localPosition = Vector3.zero;
@@ -187,7 +187,7 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
         Unlock();
         AudioManager.Instance.PlaySoundEffect("UI/KeyUnlock");
 
-        Transform t = Instantiate(Resources.Load<Transform>("IconParticle")) as Transform;
+        Transform t = Instantiate(Resources.Load<Transform>("IconParticle"));
         t.transform.SetParent(transform);
         t.transform.localScale = Vector3.one;
         t.transform.localPosition = Vector3.zero;

@@ -89,7 +89,7 @@ public class BasePopUp : MonoBehaviour
 
 	protected void UnlockToolIcons(Transform icons)
 	{
-		if ((bool)icons)
+		if (icons)
 		{
 			ToolIconButton[] componentsInChildren = icons.GetComponentsInChildren<ToolIconButton>(true);
 			for (int i = 0; i < componentsInChildren.Length; i++)

@@ -60,8 +60,8 @@ public class RacePageManager : GamePageManager
 
 
 
-	private bool[] isGirdAdded = {false, false, false, false, false, false, false, false, false};
-	private Vector2[] girdPos = {Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero};
+	private bool[] isGridAdded = {false, false, false, false, false, false, false, false, false};
+	private Vector2[] gridPos = {Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero};
 
     private float _totalPracticeTime = 0;
     private float _totalRaceTime = 0;
@@ -90,8 +90,8 @@ public class RacePageManager : GamePageManager
             hideSidebar();
         }
 
-        initRaceButtonGird();
-        printGird();
+        initRaceButtonGrid();
+        printGrid();
 
         m_sidebarIcons[0] = (RectTransform)GamePageManager.gamePageInstance.CreateIcons(
             m_iconsContent, "1", true, 1, 8, "Icons/deng/", "Deng_", (rt) =>
@@ -694,40 +694,40 @@ public class RacePageManager : GamePageManager
     }
 
   
-    private void printGird()
+    private void printGrid()
     {
-        foreach(var v in girdPos)
+        foreach(var v in gridPos)
         {
             print(v);
         }
     }
-    private Vector2 getPosForGird(bool isNormal)
+    private Vector2 getPosForGrid(bool isNormal)
     {
-        int currentGirdNum = 0;
+        int currentGridNum = 0;
         if (isNormal)
         {
-            currentGirdNum = UnityEngine.Random.Range(0, 9);
-            while (isGirdAdded[currentGirdNum])
+            currentGridNum = UnityEngine.Random.Range(0, 9);
+            while (isGridAdded[currentGridNum])
             {
-                currentGirdNum = UnityEngine.Random.Range(0, 9);
+                currentGridNum = UnityEngine.Random.Range(0, 9);
             }
 			
         }
         else
         {
-            currentGirdNum = UnityEngine.Random.Range(0, 3);
-            while (isGirdAdded[currentGirdNum*3 + 1])
+            currentGridNum = UnityEngine.Random.Range(0, 3);
+            while (isGridAdded[currentGridNum*3 + 1])
             {
-                currentGirdNum = UnityEngine.Random.Range(0, 3);
+                currentGridNum = UnityEngine.Random.Range(0, 3);
             }
-            currentGirdNum = currentGirdNum * 3 + 1;
-            print("is not normal button index :" + currentGirdNum);
+            currentGridNum = currentGridNum * 3 + 1;
+            print("is not normal button index :" + currentGridNum);
 
         }
-        return girdPos[currentGirdNum];
+        return gridPos[currentGridNum];
     }
 
-    private void initRaceButtonGird()
+    private void initRaceButtonGrid()
     {
         //	|1,2,3|
         //	|4,5,6|
@@ -742,7 +742,7 @@ public class RacePageManager : GamePageManager
             float sw = 568;
             float spw = sw / 3;
             float sph = sh / 3;
-            girdPos[i] = new Vector3(spw/2 + spw* colum - 384 +100, sph / 2 + sph * row - (1024/2) + 100);
+            gridPos[i] = new Vector3(spw/2 + spw* colum - 384 +100, sph / 2 + sph * row - (1024/2) + 100);
 
 
         }
@@ -758,7 +758,7 @@ public class RacePageManager : GamePageManager
             obj.SetParent(canvas.transform);
             obj.transform.localScale = Vector3.one ;
             RectTransform rt = obj as RectTransform;
-            rt.anchoredPosition = getPosForGird(true);
+            rt.anchoredPosition = getPosForGrid(true);
             float r = UnityEngine.Random.Range(0f, 360f);
             rt.GetChild(0).DORotate(new Vector3(0, 0, r),0);
 
@@ -776,7 +776,7 @@ public class RacePageManager : GamePageManager
             obj.GetComponent<PressButtonController>().currentType = r;
             obj.SetParent(canvas.transform);
             obj.transform.localScale = Vector3.one ;
-            obj.GetComponent<RectTransform>().anchoredPosition = getPosForGird(false);
+            obj.GetComponent<RectTransform>().anchoredPosition = getPosForGrid(false);
 
 
             m_totalScore += 25;

@@ -239,14 +239,14 @@ public class SpaGameViewController : BaseView
 		isBitieAction = true;
 		string s = tool.name;
 		int idx = int.Parse(s.Substring(s.LastIndexOf("e")+1))-1;
-		Transform strip = tool.currentCollider.transform.GetChild(idx);
-		strip.gameObject.SetActive(true);
+		Transform bunny = tool.currentCollider.transform.GetChild(idx);
+		bunny.gameObject.SetActive(true);
 
 		tool.SetDragEnable(false);
 		tool.drager.BackPosition();
 		tool.drager.dragTarget.gameObject.SetActive(false);
 		tool.currentCollider.GetComponent<BoxCollider2D>().enabled = false;
-		showCountDownForProgress(strip.position);
+		showCountDownForProgress(bunny.position);
 	}
 
 
