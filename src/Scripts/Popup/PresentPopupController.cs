@@ -61,8 +61,6 @@ public class PresentPopupController : BasePopUp
         AudioManager.Instance.PlaySoundEffect("UI/toolbar_enter");
     }
 
-    static Action<Sprite> ka;
-
     public void OnAnimComplete()
     {
         box1.GetComponent<Button>().interactable = true;

@@ -25,11 +25,10 @@ public class ConfirmPopUpController : MonoBehaviour
     {
         Messenger.DispatchEvent(GameManager.EVENT_POPUP);
         container.localScale = Vector3.zero;
-        OnCallBack = (Action<Boolean>)Delegate.Combine(OnCallBack, callBack);
+        OnCallBack += callBack;
         mask.DOFade(0.5f, 0.25f);
         AudioManager.Instance.PlaySoundEffect("UI/pop_up_open", 1f, 0.5f);
         container.DOScale(Vector3.one, 0.7f).SetEase(Ease.OutQuart).SetDelay(0.5f);
-        return;
     }
 
     public void OnClickYES()
@@ -40,7 +39,6 @@ public class ConfirmPopUpController : MonoBehaviour
             m_result = true;
             Close();
         }
-        return;
     }
 
     public void OnClickNO()
@@ -51,13 +49,12 @@ public class ConfirmPopUpController : MonoBehaviour
             m_result = false;
             Close();
         }
-        return;
     }
 
     private void Close()
     {
         enabled = false;
-        Button[] buttons = base.GetComponentsInChildren<Button>();
+        Button[] buttons = GetComponentsInChildren<Button>();
         for (int i = 0; i < buttons.Length; i++)
         {
             buttons[i].enabled = false;
@@ -72,27 +69,21 @@ public class ConfirmPopUpController : MonoBehaviour
             }
             OnCallBack = null;
             Destroy(gameObject);
-            return;
         });
     }
 
     public static ConfirmPopUpController CreateAlert()
     {
         var prefab = Resources.Load<RectTransform>("ConfirmPopUp");
-        ConfirmPopUpController result;
         if (prefab)
         {
             var popup = Instantiate(prefab);
             popup.SetParent(GameObject.Find("/Canvas").transform);
             popup.localScale = Vector3.one;
             popup.localPosition = Vector3.zero;
-            result = popup.GetComponent<ConfirmPopUpController>();
+            return popup.GetComponent<ConfirmPopUpController>();
         }
-        else
-        {
-            result = null;
-        }
-        return result;
+        return null;
     }
 
     private void OnDestroy()

@@ -28,8 +28,7 @@ public class GameTipPopUpController : MonoBehaviour
         mask.DOFade(0.5f, 0.25f);
         AudioManager.Instance.PlaySoundEffect("UI/pop_up_open", 1f, 0f);
         container.DOScale(Vector3.one, 0.3f).SetEase(Ease.OutBack).SetDelay(0.2f);
-        OnCallBack = (Action)Delegate.Combine(OnCallBack, callBack);
-        return;
+        OnCallBack += callBack;
     }
 
     public void OnClickClose()
@@ -39,7 +38,6 @@ public class GameTipPopUpController : MonoBehaviour
             AudioManager.Instance.PlaySoundEffect("UI/button_common");
             Close();
         }
-        return;
     }
 
     private void Close()
@@ -54,27 +52,21 @@ public class GameTipPopUpController : MonoBehaviour
                 OnCallBack();
             }
             Destroy(gameObject);
-            return;
         });
     }
 
     public static GameTipPopUpController CreateAlert()
     {
         var prefab = Resources.Load<RectTransform>("GameTipAlertPop");
-        GameTipPopUpController result;
         if (prefab)
         {
             var popup = Instantiate(prefab);
             popup.SetParent(GameObject.FindGameObjectWithTag("Canvas").transform);
             popup.localScale = Vector3.one;
             popup.localPosition = Vector3.zero;
-            result = popup.GetComponent<GameTipPopUpController>();
+            return popup.GetComponent<GameTipPopUpController>();
         }
-        else
-        {
-            result = null;
-        }
-        return result;
+        return null;
     }
 
     private void OnDestroy()

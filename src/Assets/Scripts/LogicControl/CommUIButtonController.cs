@@ -3,8 +3,6 @@ using UnityEngine;
 
 public class CommUIButtonController : MonoBehaviour
 {
-    private static Action<Boolean> ju;
-
     private void Start()
     {
     }
@@ -12,7 +10,6 @@ public class CommUIButtonController : MonoBehaviour
     public void OnClickHomeButton()
     {
         Loading.Create("HomePage", 1);
-        return;
     }
 
     public void OnClickMapButton()
@@ -24,7 +21,6 @@ public class CommUIButtonController : MonoBehaviour
             {
                 Loading.Create("MapPage", 0);
             }
-            return;
         });
     }
 
@@ -36,6 +32,5 @@ public class CommUIButtonController : MonoBehaviour
     public void OnClickStore()
     {
         BasePopUp.Show<IapPopUp>("IapPopUp");
-        return;
     }
 }

@@ -9,7 +9,6 @@ public class RankPopup : BasePopUp
     public RectTransform matelContainer;
     public RectTransform progressContainer;
     public Text score_txt;
-    static UnityEngine.Events.UnityAction jo;
     public int currentRank=1;
 
     protected override void OnStart()

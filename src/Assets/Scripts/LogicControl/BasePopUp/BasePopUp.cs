@@ -481,7 +481,7 @@ public class BasePopUp : MonoBehaviour
 		BlockLayer.Remove();
 		OnClose();
 		yield return new WaitForSeconds(0.5f);
-		UnityEngine.Object.Destroy(base.gameObject);
+		UnityEngine.Object.Destroy(gameObject);
 	}
 
 	protected virtual void OnClose()
